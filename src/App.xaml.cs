@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace JalsaFen
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using MIConvexHull;
+using netDxf;
+
+namespace JalsaFen
+{
+	#region Estruturas de Dados
+
+	// Ponto do terreno em planta (X, Y) para o MIConvexHull, com a cota Z preservada
+	public class TerrenoPonto : IVertex
+	{
+		public double[] Position { get; }
+		public double Z { get; } // Cota do solo preservada
+		public double X => Position[0];
+		public double Y => Position[1];
+
+		public TerrenoPonto(double x, double y, double z)
+		{
+			Position = new[] { x, y };
+			Z = z;
+		}
+	}
+
+	#endregion
+
+	public record LinhaTracaoFlecha(
+		double Temperatura,
+		double TangencialInicial,
+		double HorizontalInicial,
+		double FlechaInicial,
+		double TangencialFinal,
+		double HorizontalFinal,
+		double FlechaFinal);
+
+	public record LinhaVento(
+		double Temperatura,
+		double PesoVirtual,
+		double TracaoHorizontal,
+		double Flecha);
+
+	public record ResultadoTracoesFlechas(
+		CalculoTracao.Resultado Base,
+		List<LinhaTracaoFlecha> Linhas,
+		LinhaVento VentoInicial,
+		LinhaVento VentoFinal);
+
+	public static class TracoesFlechasService
+	{
+		public static ResultadoTracoesFlechas Calcular(CriterioModel crit, CaboModel cabo, IReadOnlyList<double> temperaturas, double tempVentoInicial, double tempVentoFinal)
+		{
+			double vao = crit.VaoBasico;
+			double tempEDS = crit.TempEDS;
+			double ventoMax = crit.VentoMax;
+
+			double area = cabo.Area;
+			double diametro = cabo.Diametro;
+			double modInicial = cabo.ModElastInicial;
+			double modFinal = cabo.ModElastFinal;
+			double dilInicial = cabo.CoefDilInicial;
+			double dilFinal = cabo.CoefDilFinal;
+			double peso = cabo.Peso;
+			double ruptura = cabo.Ruptura;
+
+			var evento = CalculoTracao.Calcular(crit, cabo);
+			var linhas = new List<LinhaTracaoFlecha>();
+			
+			foreach (double temp in temperaturas)
+			{
+				double cargaVentoTracao = peso;
+
+				double tracaoInicial = CalculoTracao.MudestI(cargaVentoTracao, peso, tempEDS, temp, evento.CargaBaseInicial, modInicial, area, vao, dilInicial, ruptura);
+				double flechaPesoInicial = tracaoInicial - (peso * CalculoTracao.Flecha(tracaoInicial, peso, vao));
+				double flechaTangInicial = CalculoTracao.Flecha(flechaPesoInicial, peso, vao);
+
+				double tracaoFinal = CalculoTracao.MudestF(cargaVentoTracao, peso, tempEDS, temp, evento.CargaBaseFinal, modFinal, area, vao, dilFinal, ruptura);
+				double flechaPesoFinal = tracaoFinal - (peso * CalculoTracao.Flecha(tracaoFinal, peso, vao));
+				double flechaTangFinal = CalculoTracao.Flecha(flechaPesoFinal, peso, vao);
+
+				linhas.Add(new LinhaTracaoFlecha(temp, tracaoInicial, flechaPesoInicial, flechaTangInicial, tracaoFinal, flechaPesoFinal, flechaTangFinal));
+			}
+
+			double pesoVirtual = Math.Sqrt((peso * peso) + (ventoMax * diametro * (ventoMax * diametro)));
+
+			double tIniVento = CalculoTracao.MudestI(peso, pesoVirtual, tempEDS, tempVentoInicial, evento.CargaBaseInicial, modInicial, area, vao, dilInicial, ruptura);
+			double flechaVentoInicial = CalculoTracao.Flecha(tIniVento, pesoVirtual, vao);
+			double horizVentoInicial = tIniVento - (peso * flechaVentoInicial);
+
+			double tFinVento = CalculoTracao.MudestF(peso, pesoVirtual, tempEDS, tempVentoFinal, evento.CargaBaseFinal, modFinal, area, vao, dilFinal, ruptura);
+			double flechaVentoFinal = CalculoTracao.Flecha(tFinVento, pesoVirtual, vao);
+			double horizVentoFinal = tFinVento - (peso * flechaVentoFinal);
+
+			return new ResultadoTracoesFlechas(
+				Base: evento, 
+				Linhas: linhas, 
+				VentoInicial: new LinhaVento(tempVentoInicial, pesoVirtual, horizVentoInicial, flechaVentoInicial),
+				VentoFinal: new LinhaVento(tempVentoFinal, pesoVirtual, horizVentoFinal, flechaVentoFinal));
+		}
+	}
+}
