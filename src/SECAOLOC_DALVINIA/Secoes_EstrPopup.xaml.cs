@@ -81,16 +81,16 @@ namespace JalsaFen
                 string nPC = GlobaisSecoes.NPe03 ?? "C";
                 string nPD = GlobaisSecoes.NPe04 ?? "D";
 
-                Layer layerA = ObterOuCriarLayerDXF(nPA, CorParaAci(GlobaisSecoes.CorPe01), ref dxf);
-                Layer layerB = ObterOuCriarLayerDXF(nPB, CorParaAci(GlobaisSecoes.CorPe02), ref dxf);
-                Layer layerC = ObterOuCriarLayerDXF(nPC, CorParaAci(GlobaisSecoes.CorPe03), ref dxf);
-                Layer layerD = ObterOuCriarLayerDXF(nPD, CorParaAci(GlobaisSecoes.CorPe04), ref dxf);
+                Layer layerA = ObterOuCriarLayerDXF(nPA, ObterCorAci(GlobaisSecoes.CorPe01), ref dxf);
+                Layer layerB = ObterOuCriarLayerDXF(nPB, ObterCorAci(GlobaisSecoes.CorPe02), ref dxf);
+                Layer layerC = ObterOuCriarLayerDXF(nPC, ObterCorAci(GlobaisSecoes.CorPe03), ref dxf);
+                Layer layerD = ObterOuCriarLayerDXF(nPD, ObterCorAci(GlobaisSecoes.CorPe04), ref dxf);
 
                 // 4. Polilinhas dos pés
-                var (polyA, layerUsadaA) = CriarPolilinhasPe(listaCotaP3, true, layerA);
-                var (polyB, layerUsadaB) = CriarPolilinhasPe(listaCotaP4, true, layerB);
-                var (polyC, layerUsadaC) = CriarPolilinhasPe(listaCotaP5, false, layerC);
-                var (polyD, layerUsadaD) = CriarPolilinhasPe(listaCotaP6, false, layerD);
+                var (polyA, layerUsadaA) = CriarPolylineCotaAuto(listaCotaP3, true, layerA);
+                var (polyB, layerUsadaB) = CriarPolylineCotaAuto(listaCotaP4, true, layerB);
+                var (polyC, layerUsadaC) = CriarPolylineCotaAuto(listaCotaP5, false, layerC);
+                var (polyD, layerUsadaD) = CriarPolylineCotaAuto(listaCotaP6, false, layerD);
 
                 if (polyA != null) dxf.Entities.Add(polyA);
                 if (polyB != null) dxf.Entities.Add(polyB);
