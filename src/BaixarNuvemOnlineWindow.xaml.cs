@@ -87,7 +87,7 @@ namespace JalsaFen
             try
             {
                 var polilinhas = InterferenciasDxfService.Carregar(dlg.FileName);
-                var todosOsPontos = polilinhas.SelectMany(p => p.Pontos).ToList();
+                List<(double E, double N)> todosOsPontos = polilinhas.SelectMany(p => p.Pontos).ToList();
 
                 if (todosOsPontos.Count < 2)
                     throw new Exception("O DXF não contém nenhuma linha ou polilinha.");

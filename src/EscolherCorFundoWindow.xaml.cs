@@ -1,4 +1,3 @@
-using JalsaFen.Services;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

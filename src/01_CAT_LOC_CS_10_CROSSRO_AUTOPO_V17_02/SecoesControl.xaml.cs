@@ -8,7 +8,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using JalsaFen.Templates;
 using IOPath = System.IO.Path;
 
 namespace JalsaFen {

@@ -1,4 +1,3 @@
-using JalsaFen.Controles;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -225,7 +224,7 @@ public partial class MainWindow : Window
     }
 
     /// <summary>Interpola X,Y UTM para uma progressiva dentro do alinhamento.</summary>
-    private (double X, double Y) InterpolateUtm(double progressiva)
+    private (double utmX, double utmY) InterpolateUtm(double progressiva)
     {
         var verts = _perfilAtual!.Vertices;
         if (verts.Count == 0) return (0, 0);

@@ -7,8 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using JalsaFen.Services;
-using JalsaFen.Models;
 using Microsoft.Win32;
 
 namespace JalsaFen

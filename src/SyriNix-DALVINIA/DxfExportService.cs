@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Windows.Media;
-using JalsaFen.Utils;
 using netDxf;
 using netDxf.Entities;
 using netDxf.Tables;

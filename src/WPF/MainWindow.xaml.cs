@@ -44,9 +44,8 @@ public partial class MainWindow : Window
     private Action<TramoLocado, CaboSelecionadoTramo> _callbackSelecionarCircuito;
     private Action<TramoLocado, CaboSelecionadoTramo, PontoPickadoPerfil, PontoPickadoPerfil, CaboModel> _callbackAjusteGraficoClique1;
     private Action<PontoPickadoPerfil> _callbackPickPontoTramoAuto;
-    private Action<PontoPickadoPerfil> _callbackPickPontoTracaoVao;
     private TramoLocado _tramoExcluirSelecao;
-    private (double, double)? _snapObstaculoAtual;
+    private (double prog, double cota)? _snapObstaculoAtual;
     private RompimentoDxfInfo _ultimoRompimento;
     private EstruturaLocada _estruturaMoverOrigem;
     private TramoLocado _tramoMoverOrigem;

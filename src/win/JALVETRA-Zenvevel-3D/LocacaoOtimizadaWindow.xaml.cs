@@ -153,7 +153,7 @@ namespace JalsaFen
             var itens = arquivos
                 .Select(caminho => (caminho, modelo: EstruturaService.Carregar(caminho)))
                 .Where(x => x.modelo != null)
-                .Select(x => (x.caminho, x.modelo!))
+                .Select(x => (x.caminho, modelo: x.modelo!))
                 .OrderBy(x => ParseVal(x.modelo.AlturaUtil))
                 .ToList();
 
