@@ -54,108 +54,35 @@ public class DxfTests
         // R12, como o gravam muitos programas: POLYLINE/VERTEX/SEQEND, texto em ANSI, bloco girado e escalado.
         string r12 = Path.Combine(p.Raiz, "r12.dxf");
         GravarDxf(r12, """
-            0 SECTION
-            2 TABLES
-            0 TABLE
-            2 LAYER
-            0 LAYER
-            2 CERCA
-            70 0
-            62 1
-            6 CONTINUOUS
+            0 SECTION; 2 TABLES
+            0 TABLE; 2 LAYER
+            0 LAYER; 2 CERCA; 70 0; 62 1; 6 CONTINUOUS
             0 ENDTAB
             0 ENDSEC
-            0 SECTION
-            2 BLOCKS
-            0 BLOCK
-            8 0
-            2 POSTE
-            70 0
-            10 1.0
-            20 1.0
-            0 LINE
-            8 0
-            62 3
-            10 1.0
-            20 1.0
-            11 2.0
-            21 1.0
+            0 SECTION; 2 BLOCKS
+            0 BLOCK; 8 0; 2 POSTE; 70 0; 10 1.0; 20 1.0
+            0 LINE; 8 0; 62 3; 10 1.0; 20 1.0; 11 2.0; 21 1.0
             0 ENDBLK
             0 ENDSEC
-            0 SECTION
-            2 ENTITIES
-            0 POLYLINE
-            8 CERCA
-            66 1
-            70 0
-            0 VERTEX
-            8 CERCA
-            10 300.0
-            20 -20.0
-            0 VERTEX
-            8 CERCA
-            10 500.0
-            20 -20.0
-            0 VERTEX
-            8 CERCA
-            10 500.0
-            20 15.0
+            0 SECTION; 2 ENTITIES
+            0 POLYLINE; 8 CERCA; 66 1; 70 0
+            0 VERTEX; 8 CERCA; 10 300.0; 20 -20.0
+            0 VERTEX; 8 CERCA; 10 500.0; 20 -20.0
+            0 VERTEX; 8 CERCA; 10 500.0; 20 15.0
             0 SEQEND
-            0 TEXT
-            8 CERCA
-            10 0.0
-            20 0.0
-            40 2.5
-            1 Rio Tietê
-            72 1
-            11 400.0
-            21 -25.0
-            73 2
-            0 INSERT
-            8 0
-            2 POSTE
-            10 600.0
-            20 10.0
-            41 2.0
-            42 2.0
-            50 90.0
+            0 TEXT; 8 CERCA; 10 0.0; 20 0.0; 40 2.5; 1 Rio Tietê; 72 1; 11 400.0; 21 -25.0; 73 2
+            0 INSERT; 8 0; 2 POSTE; 10 600.0; 20 10.0; 41 2.0; 42 2.0; 50 90.0
             0 ENDSEC
             0 EOF
             """);
         // AC1015, como o AutoCAD: LWPOLYLINE fechada e MTEXT em dois pedaços, com \U+ para o acento.
         string r2000 = Path.Combine(p.Raiz, "r2000.dxf");
         GravarDxf(r2000, """
-            0 SECTION
-            2 HEADER
-            9 $ACADVER
-            1 AC1015
+            0 SECTION; 2 HEADER; 9 $ACADVER; 1 AC1015
             0 ENDSEC
-            0 SECTION
-            2 ENTITIES
-            0 LWPOLYLINE
-            5 2F
-            100 AcDbEntity
-            8 ESTRADA
-            62 5
-            100 AcDbPolyline
-            90 3
-            70 1
-            10 100.0
-            20 10.0
-            10 200.0
-            20 10.0
-            10 200.0
-            20 -10.0
-            0 MTEXT
-            5 30
-            100 AcDbEntity
-            8 ESTRADA
-            100 AcDbMText
-            10 150.0
-            20 12.0
-            40 2.5
-            3 \U+00C1rea da
-            1  BR-116
+            0 SECTION; 2 ENTITIES
+            0 LWPOLYLINE; 5 2F; 100 AcDbEntity; 8 ESTRADA; 62 5; 100 AcDbPolyline; 90 3; 70 1; 10 100.0; 20 10.0; 10 200.0; 20 10.0; 10 200.0; 20 -10.0
+            0 MTEXT; 5 30; 100 AcDbEntity; 8 ESTRADA; 100 AcDbMText; 10 150.0; 20 12.0; 40 2.5; 3 \U+00C1rea da; 1  BR-116
             0 ENDSEC
             0 EOF
             """);
@@ -176,9 +103,10 @@ public class DxfTests
         Assert.Equal([(300.0, 20.0), (500.0, 20.0), (500.0, -15.0)], cerca.Pontos);
     }
 
-    /// <summary>Cada linha "código valor" vira as duas linhas do DXF, gravado em ANSI (Latin-1).</summary>
-    private static void GravarDxf(string arq, string pares)
-        => File.WriteAllText(arq, string.Concat(pares.Split('\n').Select(l =>
+    /// <summary>Cada par "código valor" (um objeto por linha, pares separados por "; ") vira as duas
+    /// linhas do DXF, gravado em ANSI (Latin-1).</summary>
+    private static void GravarDxf(string arq, string objetos)
+        => File.WriteAllText(arq, string.Concat(objetos.Split('\n').SelectMany(o => o.Split("; ")).Select(l =>
         {
             int i = l.IndexOf(' ');
             return $"{l[..i],3}\r\n{l[(i + 1)..]}\r\n";
