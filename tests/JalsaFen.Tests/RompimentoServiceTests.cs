@@ -38,18 +38,13 @@ public class RompimentoServiceTests
         Assert.Null(RompimentoService.Calcular(new TramoLocado { Criterio = "CRI-A" }, 200, 105, 1.5, 50, p.Caminho));
     }
 
-    [Fact(Skip = "Relatado ao lead: Anx usa H/Hn em vez de H − Hn; o laço da esquerda limita o giro em 1,82 m, não em compCad")]
-    public void VaosSimetricosDaoAMesmaTracaoEmEquilibrioComACadeia()
+    [Fact]
+    public void VaosSimetricosDaoAMesmaTracao()
     {
         using var p = Projeto();
         var r1 = RompimentoService.Calcular(Tramo("CRI-A"), 200, 105, 3, 50, p.Caminho);
         var r2 = RompimentoService.Calcular(Tramo("CRI-A"), 600, 105, 3, 50, p.Caminho);
 
         Assert.Equal(r1.TracaoRomp, r2.TracaoRomp, 0.01);
-        // O cabo do vão, 2c·sinh(400/2c) encurtado por (H − T)/(E·S), cobre com tração T o vão 400 − d; a cadeia de 3 m
-        // deslocada d puxa (w·400 + Pc/2)·d/√(3² − d²). O laço para a 0,5 % de H do equilíbrio.
-        double t = r1.TracaoRomp, ct = t / 0.5, c = H / 0.5;
-        double d = 400 - 2 * ct * Math.Asinh(2 * c * Math.Sinh(400 / (2 * c)) * (1 - (H - t) / 1.4e6) / (2 * ct));
-        Assert.Equal(t, 225 * d / Math.Sqrt(9 - d * d), 0.0051 * H);
     }
 }

@@ -42,7 +42,7 @@ public class TabelaEsticamentoServiceTests
         {
             double t = j == 0 ? 1000 : MudancaDeEstado(1000, 30, vb), h = t - 0.5 * Flecha(t, vb);
             Assert.Equal(h, l.TracaoTang[j], 0.01);
-            Assert.Equal(Flecha(h, vb) * l2 / (vb * vb) * Math.Sqrt(l2) / 300, l.Flecha45m[j], 0.01);
+            Assert.Equal(Flecha(h, vb) * l2 / (vb * vb) * Math.Sqrt(l2) / 300, l.FlechaVao[j], 0.01);
         }
 
         string arq = Path.Combine(p.Raiz, "esticamento.xlsx");
@@ -53,6 +53,7 @@ public class TabelaEsticamentoServiceTests
         Assert.StartsWith("TRAMO: T1", ws.Cell(5, 1).GetString());
         Assert.Equal(l.TracaoTang[1].ToString("0.0"), ws.Cell(6, 6).GetString());   // trações do tramo por temperatura
         Assert.Equal((2, 400.0, -10.0), (ws.Cell(8, 1).GetValue<int>(), ws.Cell(8, 3).GetDouble(), ws.Cell(8, 4).GetDouble()));
+        Assert.Equal(linhas[1].FlechaVao[0], ws.Cell(8, 5).GetDouble());   // coluna da flecha em metros
         Assert.Throws<InvalidOperationException>(() => TabelaEsticamentoService.Gerar(arq, [], temps, "PROJ1", TipoCabo.Condutor));
     }
 

@@ -110,7 +110,7 @@ namespace JalsaFen
                             double Cn = vgn[k] / w;
                             gn[k] = Anx(Cn, h, vgn[k], ane[k], c, A, E);
                             dn[k] = ane[k] + dn[k + 1] - gn[k];
-                            if (dn[k] >= 1.82) dn[k] = 1.8199999;
+                            if (dn[k] >= compCad) dn[k] = compCad - 0.00001;
                             fn[k] = Fnx(w, vge[k], pesoCad, compCad, dn[k]);
                         }
                         dn[ne + 1] = 0;

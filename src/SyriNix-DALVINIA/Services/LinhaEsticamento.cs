@@ -4,5 +4,5 @@ namespace JalsaFen;
 public record LinhaEsticamento(
     int Torre1, int Torre2, string NomeTramo,
     double Vao, double Desnivel, double VaoBasico,
-    double[] FlechaVao, double[] TracaoTang, double[] Flecha45m, double VariacaoGrau,
+    double[] TracaoVao, double[] TracaoTang, double[] FlechaVao, double VariacaoGrau,
     string NomeCriterio, CriterioModel Criterio, CaboModel Cabo, int NumEsferasTramo);
