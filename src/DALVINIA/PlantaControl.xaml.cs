@@ -204,7 +204,7 @@ public partial class PlantaControl : UserControl
             var coords = pl.Pontos
                 .Select(p =>
                 {
-                    var (lon, lat) = UtmConverter.FromUtm(p.X, p.Y, _zonaUtm, useUtmCadConvention: true);
+                    var (lon, lat) = UtmConverter.FromUtm(p.X, p.Y, _zonaUtm, true);
                     var (mx, my) = SphericalMercator.FromLonLat(lon, lat);
                     return new Coordinate(mx, my);
                 }).ToArray();
@@ -224,7 +224,7 @@ public partial class PlantaControl : UserControl
         // Textos: coordenadas em Web Mercator, renderizados no overlay WPF
         foreach (var txt in textosUtm)
         {
-            var (lon, lat) = UtmConverter.FromUtm(txt.X, txt.Y, _zonaUtm, useUtmCadConvention: true);
+            var (lon, lat) = UtmConverter.FromUtm(txt.X, txt.Y, _zonaUtm, true);
             var (mx, my)   = SphericalMercator.FromLonLat(lon, lat);
             _interferenciasTextos.Add((new MPoint(mx, my), txt.Texto, txt.R, txt.G, txt.B));
         }
