@@ -31,3 +31,10 @@ public partial class MainWindow
         });
     }
 }
+
+/// <summary>Lê um <see cref="PontoTerrenoPerfil"/> como (progressiva, cota), como em <c>var (_, cota) = PontoMaisProximo(...)</c>.</summary>
+public static class PontoTerrenoPerfilDesconstrucao
+{
+    public static void Deconstruct(this PontoTerrenoPerfil p, out double progressiva, out double cota)
+        => (progressiva, cota) = (p.Progressiva, p.Cota);
+}

@@ -82,11 +82,11 @@ namespace JalsaFen
             {
                 _mainWindow.ExportarDxf(
                     caminho,
-                    exportarPerfil:    chkPerfil.IsChecked == true,
-                    exportarTramos:    chkTramos.IsChecked == true,
-                    exportarCatenarias: chkCatenarias.IsChecked == true,
-                    exportarVerif:     chkVerificacao.IsChecked == true,
-                    exportarAnotacoes: chkAnotacoes.IsChecked == true,
+                    incluirPerfil:    chkPerfil.IsChecked == true,
+                    incluirTramos:    chkTramos.IsChecked == true,
+                    incluirCatenarias: chkCatenarias.IsChecked == true,
+                    incluirVerificacao:     chkVerificacao.IsChecked == true,
+                    incluirAnotacoes: chkAnotacoes.IsChecked == true,
                     escalaH:           eH,
                     escalaV:           eV,
                     altTexto:          altTexto
