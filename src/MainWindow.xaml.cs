@@ -114,7 +114,7 @@ namespace JalsaFen
                         out _, out double prog, out _, out _, out _, out _))
                 {
                     double sx  = prog * _escalaH;
-                    var (_, cota) = PontoMaisProximo(_perfilAtual.Pontos, prog);
+                    var cota = PontoMaisProximo(_perfilAtual.Pontos, prog).Cota;
 
                     DesenharBolinhaTravessia(sx, cota, brush);
 
@@ -143,7 +143,7 @@ namespace JalsaFen
                         out double eixoProgXP, out double gammaP, out double senN, out double cosN)) continue;
 
                 double sx = progressiva * _escalaH;
-                var (_, cotaPontoEixo) = PontoMaisProximo(_perfilAtual.Pontos, progressiva);
+                var cotaPontoEixo = PontoMaisProximo(_perfilAtual.Pontos, progressiva).Cota;
 
                 var alturasCabos = CatenariaService.CalcularAlturasCabosTravessia(
                     Globais.CaminhoProjetoAtivo, tv, progTravessia);
@@ -166,7 +166,7 @@ namespace JalsaFen
                             eixoProgXP, gammaP, senN, cosN, afastamentoLateral);
                         double progDirectrix = progressiva + de;
                         double sxDirectrix   = progDirectrix * _escalaH;
-                        var (_, cotaPontoNaDirectrix) = PontoMaisProximo(_perfilAtual.Pontos, progDirectrix);
+                        var cotaPontoNaDirectrix = PontoMaisProximo(_perfilAtual.Pontos, progDirectrix).Cota;
 
                         DesenharBolinhaTravessia(sxDirectrix, alturaCabo, brush);
                         DesenharLinhaAlturaTravessia(sxDirectrix, cotaPontoNaDirectrix, alturaCabo);
