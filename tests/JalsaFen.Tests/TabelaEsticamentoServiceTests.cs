@@ -7,13 +7,6 @@ namespace JalsaFen.Tests;
 public class TabelaEsticamentoServiceTests
 {
     // Mudança de estado (comentário de Mudest): H³ + H²·(E·S·w²·V²/(24·H1²) + E·S·α·Δt − H1) = E·S·w²·V²/24, por Newton.
-    private static double MudancaDeEstado(double h1, double dt, double v)
-    {
-        double es = 1.4e6, b = es * 0.25 * v * v / 24, a = b / (h1 * h1) + es * 2e-5 * dt - h1, h = h1;
-        for (int i = 0; i < 50; i++) h -= (h * h * h + a * h * h - b) / (3 * h * h + 2 * a * h);
-        return h;
-    }
-
     private static EstruturaLocada Est(int n, double prog, double cota, double distPR1 = 1) =>
         new() { Numero = n, Progressiva = prog, CotaTerreno = cota, AlturaUtil = 20, DistF3PR1 = distPR1 };
 
