@@ -1,7 +1,7 @@
-// Stand-in for GDAL's C# bindings (OSGeo.GDAL/OSR/OGR; neither GDAL nor MaxRev.Gdal.Core is served
-// by the package registry). Gdal.Open reads a GeoTIFF for real through BitMiracle.LibTiff.NET:
-// size, geotransform (ModelTiepoint + ModelPixelScale), GDAL_NODATA and band 1 as float.
-// The configuration calls do nothing.
+// Stand-in das ligações C# do GDAL (OSGeo.GDAL/OSR/OGR; nem GDAL nem MaxRev.Gdal.Core são servidos
+// pelo registro de pacotes). Gdal.Open lê de fato um GeoTIFF com o BitMiracle.LibTiff.NET:
+// tamanho, geotransformação (ModelTiepoint + ModelPixelScale), GDAL_NODATA e a banda 1 como float.
+// As chamadas de configuração não fazem nada.
 using System;
 using System.Globalization;
 using BitMiracle.LibTiff.Classic;
@@ -39,8 +39,8 @@ namespace OSGeo.GDAL
 
         public void GetGeoTransform(double[] gt)
         {
-            // Tie point (I, J, K, X, Y, Z) and pixel scale (Sx, Sy, Sz), north-up; as GDAL does,
-            // a PixelIsPoint raster (GTRasterTypeGeoKey 1025 = 2) moves half a pixel to the corner
+            // Tie point (I, J, K, X, Y, Z) e escala do pixel (Sx, Sy, Sz), norte para cima; como o GDAL,
+            // um raster PixelIsPoint (GTRasterTypeGeoKey 1025 = 2) desloca meio pixel até o canto
             var tie = _tif.GetField(TiffTag.GEOTIFF_MODELTIEPOINTTAG)[1].ToDoubleArray();
             var escala = _tif.GetField(TiffTag.GEOTIFF_MODELPIXELSCALETAG)[1].ToDoubleArray();
             var chaves = _tif.GetField(TiffTag.GEOTIFF_GEOKEYDIRECTORYTAG)?[1].ToShortArray() ?? new short[4];
@@ -137,6 +137,6 @@ namespace OSGeo.OSR
 
 namespace OSGeo.OGR
 {
-    // Only named by a using in SecaoControl
+    // Só nomeado por um using em SecaoControl
     public static class Ogr { }
 }

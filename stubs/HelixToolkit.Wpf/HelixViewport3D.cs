@@ -1,5 +1,5 @@
-// Stand-in for HelixToolkit.Wpf's HelixViewport3D, CameraController and Viewport3DHelper.
-// Plain: it hosts a real Viewport3D, but sets no camera, moves no camera and projects nothing.
+// Stand-in do HelixToolkit.Wpf: HelixViewport3D, CameraController e Viewport3DHelper.
+// Simples: hospeda um Viewport3D real, mas não define nem move câmera e não projeta nada.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -19,7 +19,7 @@ public class HelixViewport3D : ContentControl
     public bool ShowCoordinateSystem { get; set; }
     public bool ZoomExtentsWhenLoaded { get; set; }
 
-    // No mesh is drawn, so there is nothing to frame.
+    // Nenhuma malha é desenhada, então não há o que enquadrar.
     public void ZoomExtents(double animationTime = 0) { }
 }
 
@@ -31,6 +31,6 @@ public class CameraController
 
 public static class Viewport3DHelper
 {
-    // Nothing is drawn, so no 3D point has a place on the screen.
+    // Nada é desenhado, então nenhum ponto 3D tem lugar na tela.
     public static Point Point3DtoPoint2D(Viewport3D viewport, Point3D point) => new(double.NaN, double.NaN);
 }

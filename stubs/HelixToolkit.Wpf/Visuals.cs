@@ -1,5 +1,5 @@
-// Stand-in for HelixToolkit.Wpf's visuals, lights and materials.
-// Plain: each visual carries the properties set on it but builds no mesh and draws nothing.
+// Stand-in do HelixToolkit.Wpf: visuais, luzes e materiais.
+// Simples: cada visual guarda as propriedades definidas, mas não monta malha nem desenha.
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
@@ -63,5 +63,5 @@ public static class MaterialHelper
     public static Material CreateMaterial(Color color) => new DiffuseMaterial(new SolidColorBrush(color));
 }
 
-// Only its name is used (by a using alias), so it has no members.
+// Só o nome é usado (por um alias de using), por isso não tem membros.
 public static class Materials { }

@@ -1,6 +1,6 @@
-// Stand-in for MIConvexHull (not served by the package registry): the 2D Delaunay
-// triangulation that Triangulador calls, computed for real by NetTopologySuite's
-// DelaunayTriangulationBuilder; each triangle is mapped back to the caller's vertices.
+// Stand-in do MIConvexHull (não servido pelo registro de pacotes): a triangulação de Delaunay 2D
+// que o Triangulador chama, calculada de fato pelo DelaunayTriangulationBuilder do
+// NetTopologySuite; cada triângulo volta aos vértices de quem chama.
 using System.Collections.Generic;
 using System.Linq;
 using NetTopologySuite.Geometries;
@@ -33,7 +33,7 @@ namespace MIConvexHull
 
         public static DelaunayTriangulation<TVertex, TCell> Create(IList<TVertex> data, double PlaneDistanceTolerance)
         {
-            // Points repeated in plan: the first one is kept, as NTS keeps one site
+            // Pontos repetidos em planta: fica o primeiro, como o NTS mantém um só sítio
             var porXY = new Dictionary<(double, double), TVertex>();
             foreach (var v in data)
                 porXY.TryAdd((v.Position[0], v.Position[1]), v);

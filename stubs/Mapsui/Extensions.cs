@@ -1,11 +1,11 @@
-// Stand-in for Mapsui's extension methods (Mapsui.Extensions, Mapsui.Nts.Extensions).
+// Stand-in dos métodos de extensão do Mapsui (Mapsui.Extensions, Mapsui.Nts.Extensions).
 using NetTopologySuite.Geometries;
 
 namespace Mapsui.Extensions
 {
     public static class ViewportExtensions
     {
-        // Screen y grows downwards, world y upwards; the map is not rotated.
+        // O y da tela cresce para baixo e o do mundo para cima; o mapa não é girado.
         public static MPoint ScreenToWorld(this Viewport viewport, double x, double y) => new(
             viewport.CenterX + (x - viewport.Width / 2) * viewport.Resolution,
             viewport.CenterY - (y - viewport.Height / 2) * viewport.Resolution);

@@ -1,5 +1,5 @@
-// Stand-in for Mapsui's layers and features (Mapsui.Layers, Mapsui.Nts, Mapsui.Tiling).
-// Plain: layers keep their features but draw nothing; the OpenStreetMap layer fetches no tile.
+// Stand-in das camadas e feições do Mapsui (Mapsui.Layers, Mapsui.Nts, Mapsui.Tiling).
+// Simples: as camadas guardam as feições mas não desenham; a camada OpenStreetMap não baixa tiles.
 using System.Collections.ObjectModel;
 using Mapsui.Layers;
 using Mapsui.Styles;

@@ -1,6 +1,6 @@
-// Stand-in for Mapsui's Map, Navigator, Viewport, MPoint and MRect.
-// Plain: the navigator only keeps the viewport (centre, resolution, size) that ZoomToBox sets;
-// nothing is drawn. MPoint and MRect hold coordinates as given.
+// Stand-in do Mapsui: Map, Navigator, Viewport, MPoint e MRect.
+// Simples: o navegador só guarda a janela de visão (centro, resolução, tamanho) que ZoomToBox define;
+// nada é desenhado. MPoint e MRect guardam as coordenadas como recebidas.
 using Mapsui.Layers;
 
 namespace Mapsui;
@@ -25,7 +25,7 @@ public class Navigator
 
     public event EventHandler? ViewportChanged;
 
-    // Fit: the whole box fits in the viewport.
+    // Fit: a caixa inteira cabe na janela de visão.
     public void ZoomToBox(MRect box, MBoxFit boxFit, long duration = -1, object? easing = null) =>
         SetViewport(Viewport with
         {

@@ -1,5 +1,5 @@
-// Stand-in for Mapsui.UI.Wpf.MapControl. Plain: draws no map; it only tells the map's navigator
-// its size. The transparent background lets it take mouse clicks.
+// Stand-in do Mapsui.UI.Wpf.MapControl. Simples: não desenha mapa; só informa seu tamanho ao
+// navegador do mapa. O fundo transparente permite receber os cliques do mouse.
 using System.Windows.Controls;
 using System.Windows.Media;
 

@@ -1,4 +1,4 @@
-// Stand-in for Mapsui.Projections.SphericalMercator: spherical Web Mercator (EPSG:3857), computed for real.
+// Stand-in do Mapsui.Projections.SphericalMercator: Web Mercator esférico (EPSG:3857), calculado de fato.
 namespace Mapsui.Projections;
 
 public static class SphericalMercator

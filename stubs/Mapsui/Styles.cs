@@ -1,4 +1,4 @@
-// Stand-in for Mapsui.Styles: the styles only carry the values set on them.
+// Stand-in do Mapsui.Styles: os estilos só guardam os valores definidos.
 namespace Mapsui.Styles;
 
 public interface IStyle { }

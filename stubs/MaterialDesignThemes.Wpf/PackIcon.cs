@@ -1,5 +1,5 @@
-// Stand-in for MaterialDesignThemes.Wpf's PackIcon and PackIconKind.
-// Plain: the icon keeps its Kind but draws no glyph.
+// Stand-in do MaterialDesignThemes.Wpf: PackIcon e PackIconKind.
+// Simples: o ícone guarda o Kind, mas não desenha o glifo.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
