@@ -49,6 +49,18 @@ public class LocacaoTests
     }
 
     [Fact]
+    public void LocacaoDatNaPastaDosTramosNaoVoltaComoTramo()
+    {
+        using var p = new ProjetoTemporario();
+        PlotacaoService.Salvar(p.Caminho, "A1", "", [Est(1, 0, 100), Est(2, 200, 100)]);
+        PlotacaoService.Salvar(p.Caminho, "B2", "", [Est(2, 200, 100), Est(3, 500, 100)]);
+        LocacaoService.Salvar(p.Caminho, LocacaoService.Mesclar(PlotacaoService.CarregarTodos(p.Caminho), p.Caminho));
+
+        Assert.True(File.Exists(Path.Combine(p.Caminho, "Tramos", "locacao.dat")));
+        Assert.Equal(new[] { "A1", "B2" }, PlotacaoService.CarregarTodos(p.Caminho).Select(t => t.NomeTramo));
+    }
+
+    [Fact]
     public void VaoGravanteSegueOPontoBaixoDaCatenariaDoCriterio()
     {
         using var p = new ProjetoTemporario();

@@ -178,7 +178,7 @@ public static class PlotacaoService
 
         return Directory.GetFiles(pasta, "*.dat")
             .Select(Path.GetFileNameWithoutExtension)
-            .Where(n => n != null)
+            .Where(n => n != null && n != "locacao")
             .Select(n => n!)
             .OrderBy(n => n)
             .ToList();
