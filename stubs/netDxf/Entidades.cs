@@ -30,9 +30,20 @@ namespace netDxf.Entities
         public Circle(Vector2 center, double radius) { Center = new Vector3(center.X, center.Y, 0); Radius = radius; }
     }
 
+    /// <summary>Arco (ARC), anti-horário do ângulo inicial ao final, em graus; só vem da leitura de arquivos.</summary>
+    internal class Arc : EntityObject
+    {
+        public Vector3 Center { get; set; }
+        public double Radius { get; set; }
+        public double StartAngle { get; set; }
+        public double EndAngle { get; set; }
+    }
+
     public class Polyline2DVertex
     {
         public Vector2 Position { get; set; }
+        /// <summary>Curvatura do segmento até o vértice seguinte (grupo 42): tan(¼ do ângulo do arco), 0 = reto.</summary>
+        internal double Bulge { get; set; }
         public Polyline2DVertex(double x, double y) : this(new Vector2(x, y)) { }
         public Polyline2DVertex(Vector2 position) { Position = position; }
     }

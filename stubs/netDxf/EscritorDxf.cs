@@ -48,7 +48,7 @@ namespace netDxf
                     foreach (var l in camadas)
                     {
                         Registro("LAYER", h, "AcDbLayerTableRecord", l.Name);
-                        G(62, l.Color.Index is > 0 and < 256 ? l.Color.Index : 7);
+                        G(62, (l.Ligada ? 1 : -1) * (l.Color.Index is > 0 and < 256 ? l.Color.Index : 7));
                         if (l.Color.CorVerdadeira) G(420, Rgb(l.Color));
                         G(6, Txt(l.Linetype.Name)); G(370, -3);
                     }
@@ -119,7 +119,7 @@ namespace netDxf
         {
             string tipo = e switch
             {
-                Line => "LINE", Point => "POINT", Circle => "CIRCLE", Polyline2D => "LWPOLYLINE", Polyline3D => "POLYLINE",
+                Line => "LINE", Point => "POINT", Circle => "CIRCLE", Arc => "ARC", Polyline2D => "LWPOLYLINE", Polyline3D => "POLYLINE",
                 Text => "TEXT", MText => "MTEXT", Insert => "INSERT", _ => "HATCH"
             };
             string h = Comum(tipo, e, dono);
@@ -134,9 +134,12 @@ namespace netDxf
                 case Circle c:
                     G(100, "AcDbCircle"); P(10, c.Center); G(40, c.Radius);
                     break;
+                case Arc a:
+                    G(100, "AcDbCircle"); P(10, a.Center); G(40, a.Radius); G(100, "AcDbArc"); G(50, a.StartAngle); G(51, a.EndAngle);
+                    break;
                 case Polyline2D pl:
                     G(100, "AcDbPolyline"); G(90, pl.Vertexes.Count); G(70, pl.IsClosed ? 1 : 0);
-                    foreach (var v in pl.Vertexes) { G(10, v.Position.X); G(20, v.Position.Y); }
+                    foreach (var v in pl.Vertexes) { G(10, v.Position.X); G(20, v.Position.Y); if (v.Bulge != 0) G(42, v.Bulge); }
                     break;
                 case Polyline3D pl:
                     G(100, "AcDb3dPolyline"); P(10, new Vector3()); G(70, 8);

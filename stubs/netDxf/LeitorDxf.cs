@@ -1,5 +1,5 @@
 // Stand-in do netDxf: leitura de DXF ASCII (R12 a R2018) nas entidades que o JalsaFen lê: LINE, POINT,
-// CIRCLE, LWPOLYLINE, POLYLINE/VERTEX/SEQEND (2D e 3D), TEXT, MTEXT e INSERT, com camadas, tipos de
+// CIRCLE, ARC, LWPOLYLINE, POLYLINE/VERTEX/SEQEND (2D e 3D), TEXT, MTEXT e INSERT, com camadas, tipos de
 // linha, estilos e blocos. As demais entidades são ignoradas; DXF binário não é lido.
 using System.Globalization;
 using System.Text;
@@ -88,6 +88,7 @@ namespace netDxf
                 case "LAYER":
                     var camada = doc.Layers.Add(new Layer(nome));
                     camada.Color = Cor(o, 7);
+                    camada.Ligada = o.I(62) >= 0;
                     string tipo = o.S(6)?.Trim() ?? "Continuous";
                     camada.Linetype = doc.Linetypes[tipo] ?? doc.Linetypes.Add(new Linetype(tipo, ""));
                     break;
@@ -109,11 +110,13 @@ namespace netDxf
                 case "LINE": e = new Line(o.P(10), o.P(11)); break;
                 case "POINT": e = new Point(o.P(10)); break;
                 case "CIRCLE": e = new Circle(default, o.D(40)) { Center = o.P(10) }; break;
+                case "ARC": e = new Arc { Center = o.P(10), Radius = o.D(40), StartAngle = o.D(50), EndAngle = o.D(51) }; break;
                 case "LWPOLYLINE":
                     var lw = new Polyline2D { IsClosed = (o.I(70) & 1) == 1 };
                     foreach (var (cod, val) in o.Grupos)
                         if (cod == 10) lw.Vertexes.Add(new Polyline2DVertex(Num(val), 0));
                         else if (cod == 20) lw.Vertexes[^1].Position = new Vector2(lw.Vertexes[^1].Position.X, Num(val));
+                        else if (cod == 42) lw.Vertexes[^1].Bulge = Num(val);
                     e = lw;
                     break;
                 case "POLYLINE":
@@ -122,10 +125,11 @@ namespace netDxf
                     if (objetos[i + 1].Tipo == "SEQEND") i++;
                     int flags = o.I(70);
                     if ((flags & (16 | 64)) != 0) return null;   // malhas de polígonos e polifaces
-                    var pontos = vertices.Where(v => (v.I(70) & 16) == 0).Select(v => v.P(10)).ToList();
+                    vertices.RemoveAll(v => (v.I(70) & 16) != 0);
                     e = (flags & 8) != 0
-                        ? new Polyline3D(pontos)
-                        : new Polyline2D(pontos.Select(p => new Polyline2DVertex(p.X, p.Y))) { IsClosed = (flags & 1) == 1 };
+                        ? new Polyline3D(vertices.Select(v => v.P(10)))
+                        : new Polyline2D(vertices.Select(v => new Polyline2DVertex(v.D(10), v.D(20)) { Bulge = v.D(42) }))
+                            { IsClosed = (flags & 1) == 1 };
                     break;
                 case "TEXT":
                     int hor = o.I(72), ver = o.I(73);

@@ -16,6 +16,8 @@ namespace netDxf.Tables
     {
         public AciColor Color { get; set; } = AciColor.Default;
         public Linetype Linetype { get; set; } = Linetype.Continuous;
+        /// <summary>Camada ligada; desligada, o grupo 62 vai negativo.</summary>
+        internal bool Ligada { get; set; } = true;
         public Layer(string name) : base(name) { }
     }
 
