@@ -101,6 +101,28 @@ public class DxfTests
         var eixo = new List<VerticeAlinhamento> { new() { X = 0, Y = 0 }, new() { X = 1000, Y = 0, Progressiva = 1000 } };
         var cerca = InterferenciasDxfService.ProjetarNaFaixa(linhas.Take(1).ToList(), eixo)[0];
         Assert.Equal([(300.0, 20.0), (500.0, 20.0), (500.0, -15.0)], cerca.Pontos);
+
+        // Bloco dentro de bloco: linha e texto do bloco interno levam também a inserção do externo (girado 90°).
+        string aninhado = Path.Combine(p.Raiz, "aninhado.dxf");
+        GravarDxf(aninhado, """
+            0 SECTION; 2 BLOCKS
+            0 BLOCK; 8 0; 2 MARCO; 70 0; 10 0.0; 20 0.0
+            0 LINE; 8 0; 10 0.0; 20 0.0; 11 1.0; 21 0.0
+            0 TEXT; 8 0; 10 0.0; 20 0.0; 40 1.0; 1 M
+            0 ENDBLK
+            0 BLOCK; 8 0; 2 DUPLO; 70 0; 10 0.0; 20 0.0
+            0 INSERT; 8 0; 2 MARCO; 10 10.0; 20 0.0
+            0 ENDBLK
+            0 ENDSEC
+            0 SECTION; 2 ENTITIES
+            0 INSERT; 8 0; 2 DUPLO; 10 1000.0; 20 50.0; 50 90.0
+            0 ENDSEC
+            0 EOF
+            """);
+        Assert.Equal([(1000.0, 60.0), (1000.0, 61.0)],
+            Assert.Single(InterferenciasDxfService.Carregar(aninhado)).Pontos.Select(pt => (Math.Round(pt.X, 9), Math.Round(pt.Y, 9))));
+        var marco = Assert.Single(InterferenciasDxfService.CarregarTextos(aninhado));
+        Assert.Equal(("M", 1000.0, 60.0), (marco.Texto, Math.Round(marco.X, 9), Math.Round(marco.Y, 9)));
     }
 
     /// <summary>Cada par "código valor" (um objeto por linha, pares separados por "; ") vira as duas

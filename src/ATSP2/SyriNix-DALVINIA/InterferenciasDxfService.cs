@@ -81,7 +81,13 @@ namespace JalsaFen
             var block = insert.Block;
             ColetarPolilinhas(block.Entities, insert, resultado);
             foreach (var aninhado in block.Entities.OfType<Insert>())
-                ColetarPolilinhasDoInsert(aninhado, resultado, profundidade + 1);
+            {
+                var parcial = new List<PolilinhaDxf>();
+                ColetarPolilinhasDoInsert(aninhado, parcial, profundidade + 1);
+                foreach (var pl in parcial)
+                    pl.Pontos = pl.Pontos.Select(p => Transformar(p.X, p.Y, insert)).ToList();
+                resultado.AddRange(parcial);
+            }
         }
 
         private static void ColetarPolilinhas(IEnumerable<EntityObject> entidades, Insert? insert,
@@ -186,7 +192,17 @@ namespace JalsaFen
             var block = insert.Block;
             ColetarTextos(block.Entities, insert, resultado);
             foreach (var aninhado in block.Entities.OfType<Insert>())
-                ColetarTextosDoInsert(aninhado, resultado, profundidade + 1);
+            {
+                var parcial = new List<TextoDxf>();
+                ColetarTextosDoInsert(aninhado, parcial, profundidade + 1);
+                foreach (var t in parcial)
+                {
+                    var p = Transformar(t.X, t.Y, insert);
+                    t.X = p.X;
+                    t.Y = p.Y;
+                }
+                resultado.AddRange(parcial);
+            }
         }
 
         private static void ColetarTextos(IEnumerable<EntityObject> entidades, Insert? insert,
