@@ -257,6 +257,8 @@ namespace JalsaFen
                     }
                 }
                 
+                txtVisualizacao.Text = string.Join("\r\n", linhas) + "\r\n";
+                
                 MessageBox.Show($"Arquivo CrossRope carregado com sucesso!", "Sucesso", 
                     MessageBoxButton.OK, MessageBoxImage.Information);
             }
