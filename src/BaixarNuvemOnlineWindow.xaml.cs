@@ -319,7 +319,14 @@ namespace JalsaFen
             perfil.LarguraFaixaPerfil= 10.0;
 
             if (!string.IsNullOrEmpty(Globais.CaminhoProjetoAtivo))
-                PerfilService.Salvar(Globais.CaminhoProjetoAtivo, perfil);
+            {
+                try { PerfilService.Salvar(Globais.CaminhoProjetoAtivo, perfil); }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Erro ao salvar o perfil:\n" + ex.Message,
+                        "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+            }
 
             _plantaControl.LimparContornoPreview();
             _mainWindow.CarregarPerfil(perfil);
