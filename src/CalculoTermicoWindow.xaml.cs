@@ -296,7 +296,15 @@ namespace JalsaFen
             if (dlg.ShowDialog() != true) return;
 
             string conteudo = MontarRelatorio(_ultimoCond, _ultimoClima, _ultimoResultado, _ultimoSolar, _ultimoModoCalculo);
-            System.IO.File.WriteAllText(dlg.FileName, conteudo, System.Text.Encoding.UTF8);
+            try
+            {
+                System.IO.File.WriteAllText(dlg.FileName, conteudo, System.Text.Encoding.UTF8);
+            }
+            catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException || ex is System.Security.SecurityException)
+            {
+                txtStatus.Text = $"Não foi possível salvar o arquivo: {ex.Message}";
+                return;
+            }
             txtStatus.Text = $"Resultados salvos em \"{dlg.FileName}\".";
         }
 
