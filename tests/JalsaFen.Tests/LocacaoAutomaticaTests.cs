@@ -27,6 +27,9 @@ public class LocacaoAutomaticaTests
         Assert.Equal(new[] { 0.0, 400, 800, 1000 }, r.Estruturas.Select(e => e.Progressiva));
         Assert.Equal(new[] { 7, 8, 9, 10 }, r.Estruturas.Select(e => e.Numero));
         Assert.Equal(400, r.Estruturas[1].UtmX, 9);
+
+        // Com 850 m a última torre recua para deixar ao menos o Menor Vão (100 m) até o ponto final.
+        Assert.Equal(new[] { 0.0, 400, 750, 850 }, Executar(distCaboSolo: 6, progFinal: 850).Estruturas.Select(e => e.Progressiva));
     }
 
     [Fact]

@@ -89,7 +89,7 @@ public static class LocacaoAutomaticaService
                 // Teto do vão nesta tentativa: o Maior Vão permitido, mas deixando
                 // o vão da nova torre até o ponto final com pelo menos o Menor Vão
                 // (senão viraria uma sobra não encaixável).
-                double vaoMaximoTentativa = restanteCoberto ? vaoUltimaParaFinal - menorVao : maiorVao;
+                double vaoMaximoTentativa = vaoUltimaParaFinal - menorVao;
                 double vaoTentado = System.Math.Min(maiorVao, vaoMaximoTentativa);
 
                 // Só tenta o degrau 1 se o teto ainda permite algo acima do mínimo.
