@@ -20,6 +20,7 @@ namespace JalsaFen
         private double _distLateralFase2Atual;
         private double _distLateralFase1Atual;
         private bool _circuitoDuploAtual;
+        private bool _tipoAlterado;
 
         public EstruturaLocada EstruturaEditada { get; private set; }
 
@@ -84,6 +85,7 @@ namespace JalsaFen
         {
             if (_carregandoCatalogo) return;
             if (cmbTipo.SelectedItem is not string nome) return;
+            _tipoAlterado = true;
 
             var model = EstruturaService.Carregar(Path.Combine(_caminhoProjeto, "Estrutura", nome));
             if (model == null) return;
@@ -116,7 +118,7 @@ namespace JalsaFen
                 return;
             }
 
-            string tipo = cmbTipo.SelectedItem is string s
+            string tipo = _tipoAlterado && cmbTipo.SelectedItem is string s
                 ? Path.GetFileNameWithoutExtension(s)
                 : _original.Tipo;
 
