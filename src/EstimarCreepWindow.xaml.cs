@@ -126,11 +126,9 @@ namespace JalsaFen
 
         private void btnAplicar_Click(object sender, RoutedEventArgs e)
         {
-            if (ValorEstimado == null)
-            {
-                btnCalcular_Click(sender, e);
-                if (ValorEstimado == null) return;
-            }
+            ValorEstimado = null;
+            btnCalcular_Click(sender, e);
+            if (ValorEstimado == null) return;
 
             DialogResult = true;
             Close();
