@@ -16,7 +16,7 @@ namespace JalsaFen {
             double XAtualLoc = 0;
             double YAtualLoc = 0;
             int j = 0;
-            int LinhasDados = 1; int ContP = 0;
+            int LinhasDados = 1; int ContP = 0; int UltimoP = -1;
             int JanelaAux = 0;
             int numColunas = MatrizdeDados.GetLength(1);
             for (int i = 0; i <= LinhaMatrizMax; i++) {
@@ -69,7 +69,9 @@ namespace JalsaFen {
                     break;
                 }
                 if (tipoP == "Portico" || tipoP == "Pórtico") {
-                    ContP += 1;
+                    if (j != UltimoP) {
+                        ContP += 1; UltimoP = j;
+                    }
                     if (ContP == 1) {
                         if (XAnteriorLoc == 0) {
                             XAnteriorLoc = forcaPX; YAnteriorLoc = forcaPY;
@@ -125,6 +127,7 @@ namespace JalsaFen {
                         } else {
 
                             if ((XAnteriorLoc != 0) && (XAtualLoc != 0)) {
+                                XAtualLoc = forcaPX; YAtualLoc = forcaPY;
                                 MatrizdeDados[LinhasDados, 9] = XAtualLoc;
                                 MatrizdeDados[LinhasDados, 10] = YAtualLoc;
                                 LinhasDados += 1;
