@@ -613,15 +613,15 @@ namespace JalsaFen
             // Cálculo do ajuste vertical
             double ajuste = alturaTorre - alturaGabarito + cotaPE - cotaPtLocal + elevacaoTorre;
 
-            if (cotaPtLocal == cotaP3)
+            if (nomePe == "A")
             {
                 double valorCalculado = cotaP3 + ajuste;
                 _matrizdeDadosPrincipal[_linhaMatriz, 29] = valorCalculado;
                 _matrizdeDadosPrincipal[_linhaMatriz, 35] = GlobaisSecoes.LarguraAtual;
             }
-            if (cotaPtLocal == cotaP4) { _matrizdeDadosPrincipal[_linhaMatriz, 30] = cotaP4 + ajuste; _matrizdeDadosPrincipal[_linhaMatriz, 36] = GlobaisSecoes.LarguraAtual; }
-            if (cotaPtLocal == cotaP5) { _matrizdeDadosPrincipal[_linhaMatriz, 31] = cotaP5 + ajuste; _matrizdeDadosPrincipal[_linhaMatriz, 37] = GlobaisSecoes.LarguraAtual; }
-            if (cotaPtLocal == cotaP6) { _matrizdeDadosPrincipal[_linhaMatriz, 32] = cotaP6 + ajuste; _matrizdeDadosPrincipal[_linhaMatriz, 38] = GlobaisSecoes.LarguraAtual; }
+            if (nomePe == "B") { _matrizdeDadosPrincipal[_linhaMatriz, 30] = cotaP4 + ajuste; _matrizdeDadosPrincipal[_linhaMatriz, 36] = GlobaisSecoes.LarguraAtual; }
+            if (nomePe == "C") { _matrizdeDadosPrincipal[_linhaMatriz, 31] = cotaP5 + ajuste; _matrizdeDadosPrincipal[_linhaMatriz, 37] = GlobaisSecoes.LarguraAtual; }
+            if (nomePe == "D") { _matrizdeDadosPrincipal[_linhaMatriz, 32] = cotaP6 + ajuste; _matrizdeDadosPrincipal[_linhaMatriz, 38] = GlobaisSecoes.LarguraAtual; }
 
             return ajuste;
         }
