@@ -32,6 +32,9 @@ namespace JalsaFen
         private readonly double[,] _matrizdeDadosPrincipal; // Referência à matriz principal de dados
         private readonly int _linhaMatriz; // Índice da linha na matriz principal (para acesso correto)
 
+        // Cotas e larguras calculadas dos pés (coluna → valor), gravadas na matriz principal somente ao Salvar
+        private readonly Dictionary<int, double> _valoresPendentes = new();
+
         // Matriz de textos (usada para acessar o valor do Pé de Referência selecionado - col 27)
         private string[,] _matrizTextos;
 
@@ -147,6 +150,10 @@ namespace JalsaFen
                     RbPeC.IsChecked = false;
                     return;
                 }
+
+                // Cotas e larguras calculadas dos pés
+                foreach (var (coluna, valor) in _valoresPendentes)
+                    _matrizdeDadosPrincipal[_linhaMatriz, coluna] = valor;
 
                 // Atualiza a célula [_linhaMatriz, 28] com o cota dos pés P3 ou P5
                 if (RbPeA.IsChecked == true)
@@ -664,15 +671,15 @@ namespace JalsaFen
             // == Atualiza a chapa do pé ==
             double afloramento = alturaRef - alturaFormulario + GlobaisSecoes.CotaPCTorre - cotaParaCalculo + elevacao;
 
-            if (cotaParaCalculo == cotaP3)
+            if (nomePe == "E")
             {
-                _matrizdeDadosPrincipal[_linhaMatriz, 11] = cotaP3 + afloramento;
-                _matrizdeDadosPrincipal[_linhaMatriz, 35] = GlobaisSecoes.LarguraAtual;
+                _valoresPendentes[11] = cotaP3 + afloramento;
+                _valoresPendentes[35] = GlobaisSecoes.LarguraAtual;
             }
-            if (cotaParaCalculo == cotaP5)
+            if (nomePe == "F")
             {
-                _matrizdeDadosPrincipal[_linhaMatriz, 14] = cotaP5 + afloramento;
-                _matrizdeDadosPrincipal[_linhaMatriz, 37] = GlobaisSecoes.LarguraAtual;
+                _valoresPendentes[14] = cotaP5 + afloramento;
+                _valoresPendentes[37] = GlobaisSecoes.LarguraAtual;
             }
 
             // Replica a altura computado do afloramento
