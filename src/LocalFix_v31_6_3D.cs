@@ -84,11 +84,11 @@ namespace JalsaFen
 
 			double tIniVento = CalculoTracao.MudestI(peso, pesoVirtual, tempEDS, tempVentoInicial, evento.CargaBaseInicial, modInicial, area, vao, dilInicial, ruptura);
 			double flechaVentoInicial = CalculoTracao.Flecha(tIniVento, pesoVirtual, vao);
-			double horizVentoInicial = tIniVento - (peso * flechaVentoInicial);
+			double horizVentoInicial = tIniVento - (pesoVirtual * flechaVentoInicial);
 
 			double tFinVento = CalculoTracao.MudestF(peso, pesoVirtual, tempEDS, tempVentoFinal, evento.CargaBaseFinal, modFinal, area, vao, dilFinal, ruptura);
 			double flechaVentoFinal = CalculoTracao.Flecha(tFinVento, pesoVirtual, vao);
-			double horizVentoFinal = tFinVento - (peso * flechaVentoFinal);
+			double horizVentoFinal = tFinVento - (pesoVirtual * flechaVentoFinal);
 
 			return new ResultadoTracoesFlechas(
 				Base: evento, 

@@ -24,6 +24,6 @@ public class TracoesFlechasTests
         double pv = Math.Sqrt(1.25), tv = MudancaDeEstado(1000, 0, 300, 0.5, pv);
         Assert.Equal(pv, r.VentoInicial.PesoVirtual, 9);
         Assert.Equal(Flecha(tv, 300, pv), r.VentoInicial.Flecha, 0.01);
-        Assert.Equal(tv - 0.5 * Flecha(tv, 300, pv), r.VentoInicial.TracaoHorizontal, 0.01);
+        Assert.Equal(tv - pv * Flecha(tv, 300, pv), r.VentoInicial.TracaoHorizontal, 0.01);   // com vento desconta o peso virtual
     }
 }
