@@ -289,7 +289,10 @@ namespace JalsaFen
                 if (cabo != null)
                     cboCabo.SelectedItem = cabo;
                 else
+                {
                     cboCabo.Text = c.CaboSelecionado;
+                    _caboAtual = null;
+                }
             }
 
             AtualizarTodosPercentuais();
