@@ -114,7 +114,7 @@ public static class PosteCalculoService
         // Distância resultante da origem do poste (somada às já percorridas pelos terços abaixo)
         double altResultante = alturaTercosAbaixo + cMeio;
 
-        double forcaPE   = pressaoDinamicaQo * coefArrastoPoste * secaoAB * altResultante;
+        double forcaPE   = pressaoDinamicaQo * coefArrastoPoste * secaoAB * atpTor;
         double forcaKgf  = NewtonParaKgf * forcaPE;
 
         double ctr = altResultante - engastamento;

@@ -30,9 +30,9 @@ public class EsforcoPosteCalculoServiceTests
         Assert.Equal(qo, vento.PressaoDinamicaQo, 1e-9);
         Assert.Equal(1000, linha.TracaoMaximaCondutor, 0.002);
         // Momentos ÷ altura livre 12 − 1,8 − 0,2 = 10 m; fases somam 25,5 m. Terços de 4 m com centro a 10, 6 e 2 m: cada um
-        // 0,101972·qo·1,85·alt, braço alt − 1,8 (Σ = 107,6); por fase, cabo qo·100·0,02, isolador 1,2·0,1·qo e deflexão
-        // 2·1000·sen 15°. Vezes Ks = 1,1.
-        double m = (0.101972 * qo * 1.85 * 107.6 + 2.12 * qo * 25.5 + 2000 * Math.Sin(Math.PI / 12) * 25.5) / 10;
+        // 0,101972·qo·1,85·área (0,3 × 4 = 1,2 m²), braço alt − 1,8 (Σ área·braço = 1,2 · 12,6 = 15,12); por fase, cabo
+        // qo·100·0,02, isolador 1,2·0,1·qo e deflexão 2·1000·sen 15°. Vezes Ks = 1,1.
+        double m = (0.101972 * qo * 1.85 * 15.12 + 2.12 * qo * 25.5 + 2000 * Math.Sin(Math.PI / 12) * 25.5) / 10;
         Assert.Equal(Math.Round(1.1 * m), linha.EsforcoCalculado);
         // Locação 1: capacidade = limite elástico (1) · carga do catálogo / 2.
         Assert.Equal((300.0, true), (linha.CapacidadeEfetiva.Value, linha.Sobrecarregado));
