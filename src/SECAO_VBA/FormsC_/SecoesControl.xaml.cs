@@ -100,7 +100,7 @@ namespace JalsaFen
                     i_atual++;
 
                     // Segurança para não estourar o máximo de linhas
-                    if (i_atual >= LinhaMatrizMax)
+                    if (i_atual > LinhaMatrizMax)
                         break;
                 }
 
