@@ -46,6 +46,12 @@ namespace JalsaFen
                     MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
+            if (nome.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || nome == "." || nome == "..")
+            {
+                MessageBox.Show("O nome do projeto contém caracteres inválidos.", "Atenção",
+                    MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             Directory.CreateDirectory(Path.Combine(Globais.CaminhoPastaProjetos, nome));
             AbrirProjeto(nome);
         }
