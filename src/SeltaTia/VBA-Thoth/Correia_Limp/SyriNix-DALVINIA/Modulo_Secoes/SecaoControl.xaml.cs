@@ -544,6 +544,7 @@ namespace JalsaFen
                                         if (tempExt > DH_Maximo)
                                         {
                                             System.Windows.MessageBox.Show($"Não Resolvido DeltaH muito elevado {tempExt} Linha {linhaMatriz} ");
+                                            return;
                                         }
                                         else
                                         {
@@ -590,6 +591,7 @@ namespace JalsaFen
                                         if (tempExt > DH_Maximo)
                                         {
                                             System.Windows.MessageBox.Show($"Não Resolvido DeltaH muito elevado {tempExt} Linha {linhaMatriz} ");
+                                            return;
                                         }
                                         else
                                         {
