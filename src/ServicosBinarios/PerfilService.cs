@@ -217,28 +217,32 @@ namespace JalsaFen
         {
             var lista = new List<ObstaculoPerfil>();
 
-            for (int i = 0; i < vertices.Count - 1; i++)
+            foreach (var obs in obstaculos)
             {
-                var v1 = vertices[i];
-                var v2 = vertices[i + 1];
-                double dx = v2.X - v1.X, dy = v2.Y - v1.Y;
-                double segLen = Math.Sqrt(dx * dx + dy * dy);
-                if (segLen < 1e-6) continue;
-                double ux = dx / segLen, uy = dy / segLen;
+                ObstaculoPerfil? melhor = null;
+                double melhorDist = double.MaxValue;
 
-                foreach (var obs in obstaculos)
+                for (int i = 0; i < vertices.Count - 1; i++)
                 {
+                    var v1 = vertices[i];
+                    var v2 = vertices[i + 1];
+                    double dx = v2.X - v1.X, dy = v2.Y - v1.Y;
+                    double segLen = Math.Sqrt(dx * dx + dy * dy);
+                    if (segLen < 1e-6) continue;
+                    double ux = dx / segLen, uy = dy / segLen;
+
                     // vetor ponto → v1
                     double vx = obs.X - v1.X, vy = obs.Y - v1.Y;
 
-                    // projeção escalar no segmento
+                    // projeção escalar no segmento (limitada aos vértices internos)
                     double t = vx * ux + vy * uy;
-                    if (t < 0 || t > segLen) continue; // fora do segmento
+                    if ((t < 0 && i == 0) || (t > segLen && i == vertices.Count - 2)) continue; // fora do alinhamento
+                    t = Math.Clamp(t, 0, segLen);
 
                     // componente perpendicular (distância ao eixo)
                     double perpX = vx - t * ux, perpY = vy - t * uy;
                     double distPerp = Math.Sqrt(perpX * perpX + perpY * perpY);
-                    if (distPerp > distanciaLateral) continue;
+                    if (distPerp > distanciaLateral || distPerp >= melhorDist) continue;
 
                     // distância com sinal: positivo = direita, negativo = esquerda
                     double distEixo = perpX * uy - perpY * ux;
@@ -248,7 +252,8 @@ namespace JalsaFen
                     double z = InterpoladorTIN.InterpolarZ(projX, projY, triangulos);
                     if (double.IsNaN(z)) z = obs.Z; // fallback ao Z original
 
-                    lista.Add(new ObstaculoPerfil
+                    melhorDist = distPerp;
+                    melhor = new ObstaculoPerfil
                     {
                         Progressiva = v1.Progressiva + t,
                         Cota        = z,
@@ -256,8 +261,10 @@ namespace JalsaFen
                         Codigo      = obs.Codigo,
                         Descricao   = obs.Descricao,
                         DistEixo    = distEixo
-                    });
+                    };
                 }
+
+                if (melhor != null) lista.Add(melhor);
             }
             return lista;
         }

@@ -42,6 +42,11 @@ public class PerfilTravessiaTests
 
         var o = Assert.Single(perfil.Obstaculos);   // o de 30 m do eixo fica fora da faixa de 10 m
         Assert.Equal((50, 105, 8, 2, "Cerca", -3), (o.Progressiva, Math.Round(o.Cota, 9), o.Altura, o.Codigo, o.Descricao, o.DistEixo));
+
+        // Na virada em V1, o obstáculo por dentro entra uma só vez e o de fora também entra, na progressiva do vértice.
+        var curva = PerfilService.ProjetarObstaculos([new() { X = 95, Y = 5, Descricao = "Dentro" }, new() { X = 105, Y = -5, Descricao = "Fora" }],
+            perfil.Vertices, 10, Terreno(p.Raiz));
+        Assert.Equal([("Dentro", 95.0), ("Fora", 100.0)], curva.Select(c => (c.Descricao, Math.Round(c.Progressiva, 9))));
     }
 
     [Fact]
