@@ -313,9 +313,10 @@ public static class DxfExportService
         for (int i = 0; i < pontos.Count; i++)
         {
             bool gap = i > 0 && pontos[i].Progressiva - pontos[i - 1].Progressiva > 3.0;
-            if (gap && vs.Count >= 2)
+            if (gap)
             {
-                doc.Entities.Add(new Polyline2D(new List<Polyline2DVertex>(vs)) { Layer = layer });
+                if (vs.Count >= 2)
+                    doc.Entities.Add(new Polyline2D(new List<Polyline2DVertex>(vs)) { Layer = layer });
                 vs.Clear();
             }
             if (!gap || vs.Count == 0)
