@@ -101,7 +101,7 @@ namespace JalsaFen
                 vgn[ne] = h; vgn[0] = h; dn[ne + 1] = 0;
                 if (NLD[n - 1] != 0)
                 {
-                    while (Math.Abs(vgn[0]) >= 0.005 * h)
+                    while (vgn[0] >= 0.005 * h)
                     {
                         for (int k = ne; k >= 0; k--)
                         {
@@ -130,7 +130,7 @@ namespace JalsaFen
                 vgnd[nd] = h; vgnd[0] = h; dnd[nd + 1] = 0;
                 if (NLE[n - 1] != 0)
                 {
-                    while (Math.Abs(vgnd[0]) >= 0.005 * h)
+                    while (vgnd[0] >= 0.005 * h)
                     {
                         for (int k = nd; k >= 0; k--)
                         {
