@@ -415,8 +415,8 @@ namespace JalsaFen
             _zoomFactor = Math.Max(0.2, Math.Min(10.0, _zoomFactor));
 
             double zoomRatio = _zoomFactor / oldZoom;
-            _panOffset.X = position.X - (position.X - _panOffset.X) * zoomRatio;
-            _panOffset.Y = position.Y - (position.Y - _panOffset.Y) * zoomRatio;
+            _panOffset.X = (position.X - ActualWidth / 2.0) - ((position.X - ActualWidth / 2.0) - _panOffset.X) * zoomRatio;
+            _panOffset.Y = (position.Y - ActualHeight / 2.0) - ((position.Y - ActualHeight / 2.0) - _panOffset.Y) * zoomRatio;
 
             InvalidateVisual();
             e.Handled = true;
