@@ -169,7 +169,17 @@ public partial class CarregarNuvemWindow : Window
 
         // Persiste o perfil ao projeto para reuso.
         if (!string.IsNullOrEmpty(Globais.CaminhoProjetoAtivo))
-            PerfilService.Salvar(Globais.CaminhoProjetoAtivo, resultado);
+        {
+            try
+            {
+                PerfilService.Salvar(Globais.CaminhoProjetoAtivo, resultado);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Não foi possível salvar o perfil no projeto:\n" + ex.Message,
+                    "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+        }
 
         _mainWindow.CarregarPerfil(resultado);
         Close();
