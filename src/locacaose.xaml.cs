@@ -663,22 +663,22 @@ namespace JalsaFen
             var diferencaGabarito = (alturaTorre - alturaGabarito +
                                      CotaPCTorre - pegabarito + elevacao);
 
-            if (pegabarito == cotaP3)
+            if (nomePe == "A")
             {
                 _matrizdeDadosPrincipal[_linhaMatriz, 29] = (cotaP3 + diferencaGabarito);
                 _matrizdeDadosPrincipal[_linhaMatriz, 35] = GlobaisSecoes.LarguraAtual;
             }
-            if (pegabarito == cotaP4)
+            if (nomePe == "B")
             {
                 _matrizdeDadosPrincipal[_linhaMatriz, 30] = (cotaP4 + diferencaGabarito);
                 _matrizdeDadosPrincipal[_linhaMatriz, 36] = GlobaisSecoes.LarguraAtual;
             }
-            if (pegabarito == cotaP5)
+            if (nomePe == "C")
             {
                 _matrizdeDadosPrincipal[_linhaMatriz, 31] = (cotaP5 + diferencaGabarito);
                 _matrizdeDadosPrincipal[_linhaMatriz, 37] = GlobaisSecoes.LarguraAtual;
             }
-            if (pegabarito == cotaP6)
+            if (nomePe == "D")
             {
                 _matrizdeDadosPrincipal[_linhaMatriz, 32] = (cotaP6 + diferencaGabarito);
                 _matrizdeDadosPrincipal[_linhaMatriz, 38] = GlobaisSecoes.LarguraAtual;

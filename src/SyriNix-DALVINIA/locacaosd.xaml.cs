@@ -647,23 +647,23 @@ namespace JalsaFen
 
             double Af = altTorre - alturaTorre + cotaPCT - alturaBase + elev;
             
-            // *** Salva SOMENTE se a cota for igual ao valor do Terreno da Locação "PC Locação" conforme normativa.) ***
-            if (alturaBase == cQA)
+            // *** Salva SOMENTE nas colunas do pé calculado ***
+            if (nomePe == "A")
             {
                 _matrizdeDadosPrincipal[_linhaMatriz, 29] = cQA + Af; // Salva o valor em Coluna O (Z - PE A)
                 _matrizdeDadosPrincipal[_linhaMatriz, 35] = GlobaisSecoes.LarguraAtual;  // salva a distância
             }
-            if (alturaBase == cQB)
+            if (nomePe == "B")
             {
                 _matrizdeDadosPrincipal[_linhaMatriz, 30] = cQB + Af; // Salva o valor em Coluna P (Z - PE B)
                 _matrizdeDadosPrincipal[_linhaMatriz, 36] = GlobaisSecoes.LarguraAtual;
             }
-            if (alturaBase == cQC)
+            if (nomePe == "C")
             {
                 _matrizdeDadosPrincipal[_linhaMatriz, 31] = cQC + Af; // Salva o valor em Coluna Q (Z - PE C)
                 _matrizdeDadosPrincipal[_linhaMatriz, 37] = GlobaisSecoes.LarguraAtual;
             }
-            if (alturaBase == cQD)
+            if (nomePe == "D")
             {
                 _matrizdeDadosPrincipal[_linhaMatriz, 32] = cQD + Af; // Salva o valor em Coluna R (Z - PE D)
                 _matrizdeDadosPrincipal[_linhaMatriz, 38] = GlobaisSecoes.LarguraAtual;
