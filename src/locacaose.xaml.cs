@@ -30,6 +30,8 @@ namespace JalsaFen
         private readonly Point3D _pontoEstruturaVante;
         private readonly int _linhaMatriz;
         private string[,] _matrizTextos;
+        // Cotas e larguras calculadas dos pés (coluna → valor), gravadas na matriz principal somente ao Salvar
+        private readonly Dictionary<int, double> _valoresPendentes = new();
 
         public class TorreInfo
         {
@@ -158,6 +160,10 @@ namespace JalsaFen
                     RbPeD.IsChecked = false;
                     return;
                 }
+
+                // Cotas e larguras calculadas dos pés
+                foreach (var (coluna, valor) in _valoresPendentes)
+                    _matrizdeDadosPrincipal[_linhaMatriz, coluna] = valor;
 
                 // Salvar dados da Torre a Pé Selecionado na matriz principal
                 if (RbPeA.IsChecked == true)
@@ -665,23 +671,23 @@ namespace JalsaFen
 
             if (nomePe == "A")
             {
-                _matrizdeDadosPrincipal[_linhaMatriz, 29] = (cotaP3 + diferencaGabarito);
-                _matrizdeDadosPrincipal[_linhaMatriz, 35] = GlobaisSecoes.LarguraAtual;
+                _valoresPendentes[29] = (cotaP3 + diferencaGabarito);
+                _valoresPendentes[35] = GlobaisSecoes.LarguraAtual;
             }
             if (nomePe == "B")
             {
-                _matrizdeDadosPrincipal[_linhaMatriz, 30] = (cotaP4 + diferencaGabarito);
-                _matrizdeDadosPrincipal[_linhaMatriz, 36] = GlobaisSecoes.LarguraAtual;
+                _valoresPendentes[30] = (cotaP4 + diferencaGabarito);
+                _valoresPendentes[36] = GlobaisSecoes.LarguraAtual;
             }
             if (nomePe == "C")
             {
-                _matrizdeDadosPrincipal[_linhaMatriz, 31] = (cotaP5 + diferencaGabarito);
-                _matrizdeDadosPrincipal[_linhaMatriz, 37] = GlobaisSecoes.LarguraAtual;
+                _valoresPendentes[31] = (cotaP5 + diferencaGabarito);
+                _valoresPendentes[37] = GlobaisSecoes.LarguraAtual;
             }
             if (nomePe == "D")
             {
-                _matrizdeDadosPrincipal[_linhaMatriz, 32] = (cotaP6 + diferencaGabarito);
-                _matrizdeDadosPrincipal[_linhaMatriz, 38] = GlobaisSecoes.LarguraAtual;
+                _valoresPendentes[32] = (cotaP6 + diferencaGabarito);
+                _valoresPendentes[38] = GlobaisSecoes.LarguraAtual;
             }
 
             return diferencaGabarito;

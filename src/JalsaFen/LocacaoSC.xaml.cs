@@ -28,6 +28,8 @@ namespace JalsaFen
         private readonly int _linhaMatriz;
         private readonly double[,] _matrizdeDadosPrincipal;
         private string[,] _matrizTextos;
+        // Cotas e larguras calculadas dos pés (coluna → valor), gravadas na matriz principal somente ao Salvar
+        private readonly Dictionary<int, double> _valoresPendentes = new();
 
         public LocacaoSC(IReadOnlyList<double> cotaP3, IReadOnlyList<double> cotaP4, IReadOnlyList<double> cotaP5, IReadOnlyList<double> cotaP6, IReadOnlyList<double> cotaP3p, IReadOnlyList<double> cotaP4p, IReadOnlyList<double> cotaP5p, IReadOnlyList<double> cotaP6p, TorreInfo info, Point3D pontoEstruturaAnterior, Point3D pontoEstruturaVante, double[,] matrizdeDados, string[,] matrizTextos, List<(TerrenoPonto Tri1, TerrenoPonto Tri2, TerrenoPonto Tri3)> triangulos, int linhaMatriz)
         {
@@ -137,6 +139,10 @@ namespace JalsaFen
                 double extTemp;
                 double peA, peB, peC, peD;
                 double extSC;
+
+                // Cotas e larguras calculadas dos pés
+                foreach (var (coluna, valor) in _valoresPendentes)
+                    _matrizdeDadosPrincipal[_linhaMatriz, coluna] = valor;
 
                 // Atualiza valores da matriz com base nas seleções dos radio buttons e combos
                 if (RbPeA.IsChecked == true)
@@ -616,12 +622,12 @@ namespace JalsaFen
             if (nomePe == "A")
             {
                 double valorCalculado = cotaP3 + ajuste;
-                _matrizdeDadosPrincipal[_linhaMatriz, 29] = valorCalculado;
-                _matrizdeDadosPrincipal[_linhaMatriz, 35] = GlobaisSecoes.LarguraAtual;
+                _valoresPendentes[29] = valorCalculado;
+                _valoresPendentes[35] = GlobaisSecoes.LarguraAtual;
             }
-            if (nomePe == "B") { _matrizdeDadosPrincipal[_linhaMatriz, 30] = cotaP4 + ajuste; _matrizdeDadosPrincipal[_linhaMatriz, 36] = GlobaisSecoes.LarguraAtual; }
-            if (nomePe == "C") { _matrizdeDadosPrincipal[_linhaMatriz, 31] = cotaP5 + ajuste; _matrizdeDadosPrincipal[_linhaMatriz, 37] = GlobaisSecoes.LarguraAtual; }
-            if (nomePe == "D") { _matrizdeDadosPrincipal[_linhaMatriz, 32] = cotaP6 + ajuste; _matrizdeDadosPrincipal[_linhaMatriz, 38] = GlobaisSecoes.LarguraAtual; }
+            if (nomePe == "B") { _valoresPendentes[30] = cotaP4 + ajuste; _valoresPendentes[36] = GlobaisSecoes.LarguraAtual; }
+            if (nomePe == "C") { _valoresPendentes[31] = cotaP5 + ajuste; _valoresPendentes[37] = GlobaisSecoes.LarguraAtual; }
+            if (nomePe == "D") { _valoresPendentes[32] = cotaP6 + ajuste; _valoresPendentes[38] = GlobaisSecoes.LarguraAtual; }
 
             return ajuste;
         }

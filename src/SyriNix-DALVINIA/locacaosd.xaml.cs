@@ -22,6 +22,8 @@ namespace JalsaFen
         private readonly int _linhaMatriz;
         private readonly double[,] _matrizdeDadosPrincipal; // referência para escrever de volta
         private string[,] _matrizTextos;                    // textos opcionais: usado aqui para salvar PE textual
+        // Cotas e larguras calculadas dos pés (coluna → valor), gravadas na matriz principal somente ao Salvar
+        private readonly Dictionary<int, double> _valoresPendentes = new();
 
         public LocacaoSD(
             IReadOnlyList<double> cotaP3, IReadOnlyList<double> cotaP4, IReadOnlyList<double> cotaP5, IReadOnlyList<double> cotaP6,
@@ -126,6 +128,10 @@ namespace JalsaFen
                 }
 
                 
+                // Cotas e larguras calculadas dos pés
+                foreach (var (coluna, valor) in _valoresPendentes)
+                    _matrizdeDadosPrincipal[_linhaMatriz, coluna] = valor;
+
                 // Salva nas matrizes
                 if (RbPeA.IsChecked == true) _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 29];
                 if (RbPeB.IsChecked == true) _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 30];
@@ -650,23 +656,23 @@ namespace JalsaFen
             // *** Salva SOMENTE nas colunas do pé calculado ***
             if (nomePe == "A")
             {
-                _matrizdeDadosPrincipal[_linhaMatriz, 29] = cQA + Af; // Salva o valor em Coluna O (Z - PE A)
-                _matrizdeDadosPrincipal[_linhaMatriz, 35] = GlobaisSecoes.LarguraAtual;  // salva a distância
+                _valoresPendentes[29] = cQA + Af; // Salva o valor em Coluna O (Z - PE A)
+                _valoresPendentes[35] = GlobaisSecoes.LarguraAtual;  // salva a distância
             }
             if (nomePe == "B")
             {
-                _matrizdeDadosPrincipal[_linhaMatriz, 30] = cQB + Af; // Salva o valor em Coluna P (Z - PE B)
-                _matrizdeDadosPrincipal[_linhaMatriz, 36] = GlobaisSecoes.LarguraAtual;
+                _valoresPendentes[30] = cQB + Af; // Salva o valor em Coluna P (Z - PE B)
+                _valoresPendentes[36] = GlobaisSecoes.LarguraAtual;
             }
             if (nomePe == "C")
             {
-                _matrizdeDadosPrincipal[_linhaMatriz, 31] = cQC + Af; // Salva o valor em Coluna Q (Z - PE C)
-                _matrizdeDadosPrincipal[_linhaMatriz, 37] = GlobaisSecoes.LarguraAtual;
+                _valoresPendentes[31] = cQC + Af; // Salva o valor em Coluna Q (Z - PE C)
+                _valoresPendentes[37] = GlobaisSecoes.LarguraAtual;
             }
             if (nomePe == "D")
             {
-                _matrizdeDadosPrincipal[_linhaMatriz, 32] = cQD + Af; // Salva o valor em Coluna R (Z - PE D)
-                _matrizdeDadosPrincipal[_linhaMatriz, 38] = GlobaisSecoes.LarguraAtual;
+                _valoresPendentes[32] = cQD + Af; // Salva o valor em Coluna R (Z - PE D)
+                _valoresPendentes[38] = GlobaisSecoes.LarguraAtual;
             }
 
 
