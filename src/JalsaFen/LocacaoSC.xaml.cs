@@ -550,6 +550,7 @@ namespace JalsaFen
             RecalcularAfloramentos();
             DesenharGabaritoMagenta();
             AtualizarPesSelecionadosNoGabarito();
+            AtualizarAfloramentos();
         }
         private void TxtElevacao_TextChanged(object sender, TextChangedEventArgs e)
         {

@@ -575,6 +575,7 @@ namespace JalsaFen
             RecalcularAfloramentos();
             DesenharGabaritoMagenta();
             AtualizarPesSelecionadosNoGabarito();
+            AtualizarAfloramentos();
         }
         
         private void TxtElevacao_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
