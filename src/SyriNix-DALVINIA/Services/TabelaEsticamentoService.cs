@@ -108,7 +108,7 @@ namespace JalsaFen
                 if (tracaoEds <= 0) continue;
 
                 double wvaoCabo = cabo.Peso + pesoPorM;
-                var flechaVao = new double[nT];
+                var tracaoVao = new double[nT];
                 var tracaoTang = new double[nT];
                 var flecha45m = new double[nT];
 
@@ -117,7 +117,7 @@ namespace JalsaFen
                     double tt = MudestI(wvaoCabo, wvaoCabo,
                         crit.TempEDS, temps[j],
                         tracaoEds, cabo.ModElastInicial, cabo.Area, vb, cabo.CoefDilInicial, cabo.Ruptura);
-                    flechaVao[j] = Math.Round(tt, 2);
+                    tracaoVao[j] = Math.Round(tt, 2);
 
                     double x = vb / (2 * tt / wvaoCabo);
                     double cs = (Math.Exp(x) + Math.Exp(-x)) / 2;
@@ -150,7 +150,7 @@ namespace JalsaFen
                 resultado.Add(new LinhaEsticamento(
                     e1.Numero, e2.Numero, tramo.NomeTramo,
                     Math.Round(vao, 1), Math.Round(desnivel, 2), Math.Round(vb, 1),
-                    flechaVao, tracaoTang, flecha45m, variacaoGrau,
+                    tracaoVao, tracaoTang, flecha45m, variacaoGrau,
                     critName, crit, cabo, numEsferasTramo));
             }
 
