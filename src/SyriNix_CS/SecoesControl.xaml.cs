@@ -192,14 +192,14 @@ namespace JalsaFen
                 double xB = MatrizdeDados[linhaMatriz, 9];
                 double yB = MatrizdeDados[linhaMatriz, 10];
 
-                double progressiva = MatrizdeDados[linhaMatriz, 1];
-                double distAnterior = MatrizdeDados[linhaMatriz, 2];
+                double xAnterior = MatrizdeDados[linhaMatriz, 1];
+                double yAnterior = MatrizdeDados[linhaMatriz, 2];
 
                 // Interpolação dos extremos
-                double z1 = InterpoladorTIN.InterpolarZ(progressiva, distAnterior, triangulos);
+                double z1 = InterpoladorTIN.InterpolarZ(xAnterior, yAnterior, triangulos);
                 double z2 = InterpoladorTIN.InterpolarZ(xB, yB, triangulos);
 
-                Point3D p1 = new Point3D(progressiva, distAnterior, z1);
+                Point3D p1 = new Point3D(xAnterior, yAnterior, z1);
                 Point3D p2 = new Point3D(xB, yB, z2);
                 // 2. Definição das linhas de corte (Variáveis LocacaoSC.cs)
                 // -----------------------------------------------------------
@@ -451,14 +451,14 @@ namespace JalsaFen
                 double xB = MatrizdeDados[linhaMatriz, 9];
                 double yB = MatrizdeDados[linhaMatriz, 10];
 
-                double progressiva = MatrizdeDados[linhaMatriz, 1];
-                double distAnterior = MatrizdeDados[linhaMatriz, 2];
+                double xAnterior = MatrizdeDados[linhaMatriz, 1];
+                double yAnterior = MatrizdeDados[linhaMatriz, 2];
 
                 // Interpolação dos extremos 
-                double z1 = InterpoladorTIN.InterpolarZ(progressiva, distAnterior, triangulos);
+                double z1 = InterpoladorTIN.InterpolarZ(xAnterior, yAnterior, triangulos);
                 double z2 = InterpoladorTIN.InterpolarZ(xB, yB, triangulos);
 
-                Point3D p1 = new Point3D(progressiva, distAnterior, z1);
+                Point3D p1 = new Point3D(xAnterior, yAnterior, z1);
                 Point3D p2 = new Point3D(xB, yB, z2);
 
                 // 2. Definição das linhas de corte (Variáveis LocacaoSC.cs)
