@@ -15,7 +15,7 @@ public static class EsforcoPosteCalculoService
     {
         double vp = kr * kd * Math.Pow(hm / 10.0, 1.0 / n) * vb;
         double ro = (1.293 / (1.0 + 0.00367 * tc)) * ((16000.0 + 64.0 * tc - alt) / (16000.0 + 64.0 * tc + alt));
-        double qo = 0.5 * ro * vp * vp * 0.101972;
+        double qo = 0.5 * ro * vp * vp * PosteCalculoService.NewtonParaKgf;
         return new VentoBase(vp, qo);
     }
 
