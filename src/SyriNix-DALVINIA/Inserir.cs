@@ -439,7 +439,7 @@ public partial class MainWindow
     }
 
     /// <summary>
-    /// Passo 1.9.f2 — aplica TracaoManualOverride ao tramo ativo e recarrega o desenho.
+    /// Aplica TracaoManualOverride ao tramo ativo e recarrega o desenho.
     /// TracaoManualOverride == null → volta ao cálculo analítico.
     /// </summary>
     public void RecarregarDesenho(double? tracaoManualAtiva = null, CaboSelecionadoTramo cabo = CaboSelecionadoTramo.Condutor1)
