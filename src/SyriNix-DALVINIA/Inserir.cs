@@ -33,7 +33,7 @@ public partial class MainWindow
             AplicarTransform();
         }
 
-        // ── Modo: Selecionar estrutura (A10) — sempre ativo, sem refresh manual ─
+        // ── Modo: Selecionar estrutura — sempre ativo, sem refresh manual ─
         if (_toolAtual == CadTool.SelecionarEstrutura)
         {
             double xUniversal = (posCanvas.X - _panOffsetX) / _zoomFator;
@@ -533,7 +533,7 @@ public partial class MainWindow
         _janInserir.Show();
     }
 
-    // ── Modo de seleção de estrutura para barra de edição (A8) ──────────────
+    // ── Modo de seleção de estrutura para barra de edição ──────────────
     /// <summary>
     /// Ativa o modo de seleção de estrutura. O cursor fica em crosshair;
     /// ao clicar próximo a uma estrutura, chama callback com a estrutura mais próxima.
@@ -554,7 +554,7 @@ public partial class MainWindow
         SetStatus(instrucao);
     }
 
-    // ── Modo de seleção de tramo para barra de edição (A8 — Excluir Tramo) ──────
+    // ── Modo de seleção de tramo para barra de edição (Excluir Tramo) ──────
     public void EntrarModoSelecionarTramo(Action<TramoLocado> callback, string instrucao, TramoLocado? excluir = null)
     {
         _callbackSelecaoTramo  = callback;
@@ -565,7 +565,7 @@ public partial class MainWindow
         SetStatus(instrucao);
     }
 
-    // ── Modo de seleção por circuito (F-E — Alinhar PR(1))
+    // ── Modo de seleção por circuito (Alinhar PR(1))
     public void EntrarModoSelecionarCircuito(Action<TramoLocado, CaboSelecionadoTramo> callback, string instrucao)
     {
         _callbackSelecionarCircuito = callback;
@@ -575,7 +575,7 @@ public partial class MainWindow
         SetStatus(instrucao);
     }
 
-    // ── Modo de ajuste gráfico de tração (F-2) ──────────────────────────────
+    // ── Modo de ajuste gráfico de tração ──────────────────────────────
     public void EntrarModoAjusteGraficoTracao(System.Action<TramoLocado, CaboSelecionadoTramo, PontoPickadoPerfil, PontoPickadoPerfil, CaboModel> callback, string instrucao)
     {
         _callbackAjusteGraficoClique1 = callback;
