@@ -158,14 +158,12 @@ namespace JalsaFen
                 // Atualiza a célula [_linhaMatriz, 28] com o cota dos pés P3 ou P5
                 if (RbPeA.IsChecked == true)
                 {
-                    var cota_pe3 = _matrizdeDadosPrincipal[_linhaMatriz, 29]; //texto é gravado na coluna28, mas deve ter cota_pe3
-                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = cota_pe3;
+                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 29]; //texto é gravado na coluna28, mas deve ter cota_pe3
                 }
 
                 if (RbPeC.IsChecked == true)
                 {
-                    var cota_pe5 = _matrizdeDadosPrincipal[_linhaMatriz, 31]; //texto é gravado na coluna28, mas deve ter cota_pe5
-                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = cota_pe5; 
+                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 31]; //texto é gravado na coluna28, mas deve ter cota_pe5
                 }
 
                 // Atualiza a célula [_linhaMatriz, 27] com o VALOR TEXTO do Pé de Referência selecionado
@@ -656,7 +654,7 @@ namespace JalsaFen
             }
 
             GlobaisSecoes.LarguraAtual = item.Largura;
-            double alturaFormulario = item.Altura;
+            double alturaGabarito = item.Altura;
 
             // == Vai calcular o considerado cota do pé
             // Encontra o PTS_TERRENO selecionado e calcula as cotas dos pés
@@ -669,7 +667,7 @@ namespace JalsaFen
             cotaParaCalculo = nomePe == "E" ? cotaP3 : (nomePe == "F" ? cotaP5 : 0.0);
 
             // == Atualiza a chapa do pé ==
-            double afloramento = alturaRef - alturaFormulario + GlobaisSecoes.CotaPCTorre - cotaParaCalculo + elevacao;
+            double afloramento = alturaRef - alturaGabarito + GlobaisSecoes.CotaPCTorre - cotaParaCalculo + elevacao;
 
             if (nomePe == "E")
             {
@@ -851,7 +849,7 @@ namespace JalsaFen
 
             AdicionarPeSelecionado("E", CmbPeA, altura); // Pé E (P3)
 
-            AdicionarPeSelecionadoA("F", CmbPeC, altura); // Pé F (P5)
+            AdicionarPeSelecionadoC("F", CmbPeC, altura); // Pé F (P5)
 
             // Atualiza o desenho com as linhas de referência
             PerfilViewControl.Atualizar();
@@ -876,7 +874,7 @@ namespace JalsaFen
 
             }
         }
-        private void AdicionarPeSelecionadoA(string nomePe, ComboBox cmbPe, double alturaSelecionada)
+        private void AdicionarPeSelecionadoC(string nomePe, ComboBox cmbPe, double alturaSelecionada)
         {
             if (cmbPe.SelectedItem is double peSelecionado)
             {

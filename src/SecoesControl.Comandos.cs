@@ -142,8 +142,7 @@ namespace JalsaFen
 
                 Etapa001Locacao();
 
-                int I = GlobaisSecoes.LinhaClicada;
-                ProcessarAlinhamentoLinha(I);
+                ProcessarAlinhamentoLinha(GlobaisSecoes.LinhaClicada);
 
                 if (GlobaisSecoes.TipoLocacao == "CROSSROPE")
                 {
@@ -202,8 +201,7 @@ namespace JalsaFen
             LerConfiguracoes();
             Etapa001Locacao();
 
-            int I = GlobaisSecoes.LinhaClicada;
-            ProcessarAlinhamentoLinha(I);
+            ProcessarAlinhamentoLinha(GlobaisSecoes.LinhaClicada);
             SecoesLocacaoService.Salvar(ListaEstruturas);
         }
 

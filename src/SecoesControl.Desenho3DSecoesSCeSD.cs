@@ -26,25 +26,25 @@ namespace JalsaFen
             if (linhaMatriz < 0 || linhaMatriz >= this.ListaEstruturas.Count) return;
 
             // 2. Pega os Valores de Corda (Metros)
-            double valCordaSE = (double)MatrizdeDados[linhaMatriz, 21];
-            double valCordaIE = (double)MatrizdeDados[linhaMatriz, 22];
-            double valCordaID = (double)MatrizdeDados[linhaMatriz, 23];
-            double valCordaSD = (double)MatrizdeDados[linhaMatriz, 24];
+            double valCordaSE = MatrizdeDados[linhaMatriz, 21];
+            double valCordaIE = MatrizdeDados[linhaMatriz, 22];
+            double valCordaID = MatrizdeDados[linhaMatriz, 23];
+            double valCordaSD = MatrizdeDados[linhaMatriz, 24];
 
             // 3. Pega os Valores de Cota (Metros) assumindo que sabemos quem é quem
-            double cotaSE = (double)MatrizdeDados[linhaMatriz, 17]; // Pé A
-            double cotaIE = (double)MatrizdeDados[linhaMatriz, 18]; // Pé B
-            double cotaID = (double)MatrizdeDados[linhaMatriz, 19]; // Pé C
-            double cotaSD = (double)MatrizdeDados[linhaMatriz, 20]; // Pé D
+            double cotaSE = MatrizdeDados[linhaMatriz, 17]; // Pé A
+            double cotaIE = MatrizdeDados[linhaMatriz, 18]; // Pé B
+            double cotaID = MatrizdeDados[linhaMatriz, 19]; // Pé C
+            double cotaSD = MatrizdeDados[linhaMatriz, 20]; // Pé D
 
             // 4. Pega os AFLs Reais (Metros)
-            double aflSE = (double)MatrizdeDados[linhaMatriz, 29]; // AFA
-            double aflIE = (double)MatrizdeDados[linhaMatriz, 30]; // AFB
-            double aflID = (double)MatrizdeDados[linhaMatriz, 31]; // AFC
-            double aflSD = (double)MatrizdeDados[linhaMatriz, 32]; // AFD
+            double aflSE = MatrizdeDados[linhaMatriz, 29]; // AFA
+            double aflIE = MatrizdeDados[linhaMatriz, 30]; // AFB
+            double aflID = MatrizdeDados[linhaMatriz, 31]; // AFC
+            double aflSD = MatrizdeDados[linhaMatriz, 32]; // AFD
 
-            double progT = (double)MatrizdeDados[linhaMatriz, 33];
-            double angT = (double)MatrizdeDados[linhaMatriz, 34];
+            double progT = MatrizdeDados[linhaMatriz, 33];
+            double angT = MatrizdeDados[linhaMatriz, 34];
 
             double peTorre = GlobaisSecoes.PeTorre;
 
@@ -59,29 +59,29 @@ namespace JalsaFen
 
 
             //Valores Taludes Meio de encosta
-            var apoioMeioEncosta = (double)MatrizdeDados[linhaMatriz, 12];
+            var apoioMeioEncosta = MatrizdeDados[linhaMatriz, 12];
 
-            var secaoPesPE = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndicePC];
+            var secaoPesPE = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndicePC];
 
             // 6. Atualiza os valores de meio de encosta quando há
             if (apoioMeioEncosta != 0)
             {
 
-                ListaEstruturas[linhaMatriz].ProgT = (double)MatrizdeDados[linhaMatriz, 33];
+                ListaEstruturas[linhaMatriz].ProgT = MatrizdeDados[linhaMatriz, 33];
                 
-                ListaEstruturas[linhaMatriz].CotaME = (double)MatrizdeDados[linhaMatriz, 11];
-                ListaEstruturas[linhaMatriz].AFLME = (double)MatrizdeDados[linhaMatriz, 12];
-                ListaEstruturas[linhaMatriz].HME = (double)MatrizdeDados[linhaMatriz, 13];
-                ListaEstruturas[linhaMatriz].CotaMD = (double)MatrizdeDados[linhaMatriz, 14];
-                ListaEstruturas[linhaMatriz].AFLMD = (double)MatrizdeDados[linhaMatriz, 15];
-                ListaEstruturas[linhaMatriz].HMD = (double)MatrizdeDados[linhaMatriz, 16];
-                ListaEstruturas[linhaMatriz].DH = (double)MatrizdeDados[linhaMatriz, 26];
+                ListaEstruturas[linhaMatriz].CotaME = MatrizdeDados[linhaMatriz, 11];
+                ListaEstruturas[linhaMatriz].AFLME = MatrizdeDados[linhaMatriz, 12];
+                ListaEstruturas[linhaMatriz].HME = MatrizdeDados[linhaMatriz, 13];
+                ListaEstruturas[linhaMatriz].CotaMD = MatrizdeDados[linhaMatriz, 14];
+                ListaEstruturas[linhaMatriz].AFLMD = MatrizdeDados[linhaMatriz, 15];
+                ListaEstruturas[linhaMatriz].HMD = MatrizdeDados[linhaMatriz, 16];
+                ListaEstruturas[linhaMatriz].DH = MatrizdeDados[linhaMatriz, 26];
                 
-                ListaEstruturas[linhaMatriz].CTA = (double)MatrizdeDados[linhaMatriz, 11];
-                ListaEstruturas[linhaMatriz].CTC = (double)MatrizdeDados[linhaMatriz, 14];
+                ListaEstruturas[linhaMatriz].CTA = MatrizdeDados[linhaMatriz, 11];
+                ListaEstruturas[linhaMatriz].CTC = MatrizdeDados[linhaMatriz, 14];
 
-                ListaEstruturas[linhaMatriz].LargA = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGA];
-                ListaEstruturas[linhaMatriz].LargC = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGC];
+                ListaEstruturas[linhaMatriz].LargA = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGA];
+                ListaEstruturas[linhaMatriz].LargC = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGC];
 
             }
 
@@ -89,31 +89,31 @@ namespace JalsaFen
             if (secaoPesPE != 0)
             {
                 //Iguala Valores das Peças e atualiza a tabela.
-                ListaEstruturas[linhaMatriz].Altura = (double)MatrizdeDados[linhaMatriz, 5];
-                ListaEstruturas[linhaMatriz].ProgT = (double)MatrizdeDados[linhaMatriz, 33];
-                ListaEstruturas[linhaMatriz].AngT = (double)MatrizdeDados[linhaMatriz, 34];
-                ListaEstruturas[linhaMatriz].PA = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndicePA];
-                ListaEstruturas[linhaMatriz].PB = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndicePB];
-                ListaEstruturas[linhaMatriz].PC = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndicePC];
-                ListaEstruturas[linhaMatriz].PD = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndicePD];
-                ListaEstruturas[linhaMatriz].AFA = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceAFA];
-                ListaEstruturas[linhaMatriz].AFB = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceAFB];
-                ListaEstruturas[linhaMatriz].AFC = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceAFC];
-                ListaEstruturas[linhaMatriz].AFD = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceAFD];
-                ListaEstruturas[linhaMatriz].Extensao = (double)MatrizdeDados[linhaMatriz, 25];
-                ListaEstruturas[linhaMatriz].DH = (double)MatrizdeDados[linhaMatriz, 26];
+                ListaEstruturas[linhaMatriz].Altura = MatrizdeDados[linhaMatriz, 5];
+                ListaEstruturas[linhaMatriz].ProgT = MatrizdeDados[linhaMatriz, 33];
+                ListaEstruturas[linhaMatriz].AngT = MatrizdeDados[linhaMatriz, 34];
+                ListaEstruturas[linhaMatriz].PA = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndicePA];
+                ListaEstruturas[linhaMatriz].PB = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndicePB];
+                ListaEstruturas[linhaMatriz].PC = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndicePC];
+                ListaEstruturas[linhaMatriz].PD = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndicePD];
+                ListaEstruturas[linhaMatriz].AFA = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceAFA];
+                ListaEstruturas[linhaMatriz].AFB = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceAFB];
+                ListaEstruturas[linhaMatriz].AFC = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceAFC];
+                ListaEstruturas[linhaMatriz].AFD = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceAFD];
+                ListaEstruturas[linhaMatriz].Extensao = MatrizdeDados[linhaMatriz, 25];
+                ListaEstruturas[linhaMatriz].DH = MatrizdeDados[linhaMatriz, 26];
                 ListaEstruturas[linhaMatriz].PeRef = MatrizTextos[linhaMatriz, 27];
-                ListaEstruturas[linhaMatriz].CotaPeRef = (double)MatrizdeDados[linhaMatriz, 28];
+                ListaEstruturas[linhaMatriz].CotaPeRef = MatrizdeDados[linhaMatriz, 28];
 
-                ListaEstruturas[linhaMatriz].CTA = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceCTA];
-                ListaEstruturas[linhaMatriz].CTB = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceCTB];
-                ListaEstruturas[linhaMatriz].CTC = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceCTC];
-                ListaEstruturas[linhaMatriz].CTD = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceCTD];
+                ListaEstruturas[linhaMatriz].CTA = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceCTA];
+                ListaEstruturas[linhaMatriz].CTB = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceCTB];
+                ListaEstruturas[linhaMatriz].CTC = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceCTC];
+                ListaEstruturas[linhaMatriz].CTD = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceCTD];
 
-                ListaEstruturas[linhaMatriz].LargA = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGA];
-                ListaEstruturas[linhaMatriz].LargB = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGB];
-                ListaEstruturas[linhaMatriz].LargC = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGC];
-                ListaEstruturas[linhaMatriz].LargD = (double)MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGD];
+                ListaEstruturas[linhaMatriz].LargA = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGA];
+                ListaEstruturas[linhaMatriz].LargB = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGB];
+                ListaEstruturas[linhaMatriz].LargC = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGC];
+                ListaEstruturas[linhaMatriz].LargD = MatrizdeDados[linhaMatriz, GlobaisSecoes.IndiceLGD];
 
 
             }

@@ -24,17 +24,17 @@ public partial class SecoesControl : UserControl
 
 
             //-------------------------------------------------------------------------------------    
-            double ALTURADIGITADA = MatrizdeDados[linhaMatriz, 8];                    
+            double Z1PLANTASECAO = MatrizdeDados[linhaMatriz, 8];                    
             double X1PLANTASECAO = MatrizdeDados[linhaMatriz, 6];
             double Y1PLANTASECAO = MatrizdeDados[linhaMatriz, 7];
             double X2PLANTASECAO = MatrizdeDados[linhaMatriz, 9];
             double Y2PLANTASECAO = MatrizdeDados[linhaMatriz, 10];
-            double XTORRE = MatrizdeDados[linhaMatriz, 1];
-            double YTORRE = MatrizdeDados[linhaMatriz, 2];
-            double ZTORRE = InterpoladorTIN.InterpolarZ(XTORRE, YTORRE, triangulos);
+            double XANTERIOR = MatrizdeDados[linhaMatriz, 1];
+            double YANTERIOR = MatrizdeDados[linhaMatriz, 2];
+            double ZANTERIOR = InterpoladorTIN.InterpolarZ(XANTERIOR, YANTERIOR, triangulos);
             double ZVANTE = InterpoladorTIN.InterpolarZ(X2PLANTASECAO, Y2PLANTASECAO, triangulos);
 
-            Point3D pontotorre3D = new Point3D(XTORRE, YTORRE, ZTORRE);
+            Point3D pontoanterior3D = new Point3D(XANTERIOR, YANTERIOR, ZANTERIOR);
             Point3D pontovante3D = new Point3D(X2PLANTASECAO, Y2PLANTASECAO, ZVANTE);
 
             //-------------------------------------------------------------------------------------
@@ -73,10 +73,10 @@ public partial class SecoesControl : UserControl
             GlobaisSecoes.PerfilP6.Add((X1PLANTASECAO, Y1PLANTASECAO));
 
 
-            Z3Cota.Add(ALTURADIGITADA);
-            Y3Cota.Add(ALTURADIGITADA);
-            X3Cota.Add(ALTURADIGITADA);
-            Z3Inferior.Add(ALTURADIGITADA);
+            Z3Cota.Add(Z1PLANTASECAO);
+            Y3Cota.Add(Z1PLANTASECAO);
+            X3Cota.Add(Z1PLANTASECAO);
+            Z3Inferior.Add(Z1PLANTASECAO);
 
             Z3CotaDelta.Add(0);
             X3CotaDelta.Add(0);
@@ -97,10 +97,10 @@ public partial class SecoesControl : UserControl
                 double cotaInfInf = cotas.cotaInferiorInferior;
 
                 // Deltas
-                Z3CotaDelta.Add(cotaSup - ALTURADIGITADA);
-                Z3InferiorDelta.Add(cotaInf - ALTURADIGITADA);
-                X3CotaDelta.Add(cotaSupInf - ALTURADIGITADA);
-                X3InferiorDelta.Add(cotaInfInf - ALTURADIGITADA);
+                Z3CotaDelta.Add(cotaSup - Z1PLANTASECAO);
+                Z3InferiorDelta.Add(cotaInf - Z1PLANTASECAO);
+                X3CotaDelta.Add(cotaSupInf - Z1PLANTASECAO);
+                X3InferiorDelta.Add(cotaInfInf - Z1PLANTASECAO);
 
                 // Valores absolutos
                 Z3Cota.Add(cotaSup);
@@ -135,21 +135,21 @@ public partial class SecoesControl : UserControl
 
             string ITN = MatrizTextos[linhaMatriz, 3].ToString();
             string TipoCS = "SE";
-            double desnivel = MatrizdeDados[linhaMatriz, 5];
+            double alturaEstrutura = MatrizdeDados[linhaMatriz, 5];
 
 
 
 
 
 
-            var torre = new LocacaoSE.TorreInfo(ITN, TipoCS, desnivel, X1PLANTASECAO, Y1PLANTASECAO,
-                    ALTURADIGITADA, X2PLANTASECAO, Y2PLANTASECAO);
+            var torre = new LocacaoSE.TorreInfo(ITN, TipoCS, alturaEstrutura, X1PLANTASECAO, Y1PLANTASECAO,
+                    Z1PLANTASECAO, X2PLANTASECAO, Y2PLANTASECAO);
 
 
 
             LocacaoSE janelaDXF = new LocacaoSE(
                     Z3Cota, Y3Cota, X3Cota, Z3Inferior, Z3CotaDelta, Z3InferiorDelta, X3CotaDelta, X3InferiorDelta,
-                    torre, pontotorre3D, pontovante3D,
+                    torre, pontoanterior3D, pontovante3D,
                     MatrizdeDados,
                     MatrizTextos,
                     triangulos,
@@ -258,17 +258,17 @@ public partial class SecoesControl : UserControl
 
 
             //-------------------------------------------------------------------------------------    
-            double ALTURADIGITADA = MatrizdeDados[linhaMatriz, 8];                      //  H1
+            double Z1PLANTASECAO = MatrizdeDados[linhaMatriz, 8];                      //  H1
             double X1PLANTASECAO = MatrizdeDados[linhaMatriz, 6];
             double Y1PLANTASECAO = MatrizdeDados[linhaMatriz, 7];
             double X2PLANTASECAO = MatrizdeDados[linhaMatriz, 9];
             double Y2PLANTASECAO = MatrizdeDados[linhaMatriz, 10];
-            double XTORRE = MatrizdeDados[linhaMatriz, 1];
-            double YTORRE = MatrizdeDados[linhaMatriz, 2];
-            double ZTORRE = InterpoladorTIN.InterpolarZ(XTORRE, YTORRE, triangulos);
+            double XANTERIOR = MatrizdeDados[linhaMatriz, 1];
+            double YANTERIOR = MatrizdeDados[linhaMatriz, 2];
+            double ZANTERIOR = InterpoladorTIN.InterpolarZ(XANTERIOR, YANTERIOR, triangulos);
             double ZVANTE = InterpoladorTIN.InterpolarZ(X2PLANTASECAO, Y2PLANTASECAO, triangulos);
 
-            Point3D pontotorre3D = new Point3D(XTORRE, YTORRE, ZTORRE);
+            Point3D pontoanterior3D = new Point3D(XANTERIOR, YANTERIOR, ZANTERIOR);
             Point3D pontovante3D = new Point3D(X2PLANTASECAO, Y2PLANTASECAO, ZVANTE);
 
             //-------------------------------------------------------------------------------------
@@ -294,8 +294,8 @@ public partial class SecoesControl : UserControl
             GlobaisSecoes.PerfilP3.Add((X1PLANTASECAO, Y1PLANTASECAO));
             GlobaisSecoes.PerfilP5.Add((X1PLANTASECAO, Y1PLANTASECAO));
 
-            Z3Cota.Add(ALTURADIGITADA);
-            Z3Inferior.Add(ALTURADIGITADA);
+            Z3Cota.Add(Z1PLANTASECAO);
+            Z3Inferior.Add(Z1PLANTASECAO);
 
             Z3CotaDelta.Add(0);
             Z3InferiorDelta.Add(0);
@@ -308,8 +308,8 @@ public partial class SecoesControl : UserControl
             {
                 var cotasCR = CalcularCotasCR3D(linhaMatriz, LARGURASECAO);
 
-                Z3CotaDelta.Add(cotasCR.cotaEsquerda - ALTURADIGITADA);
-                Z3InferiorDelta.Add(cotasCR.cotaDireita - ALTURADIGITADA);
+                Z3CotaDelta.Add(cotasCR.cotaEsquerda - Z1PLANTASECAO);
+                Z3InferiorDelta.Add(cotasCR.cotaDireita - Z1PLANTASECAO);
 
                 Z3Cota.Add(cotasCR.cotaEsquerda);
                 Z3Inferior.Add(cotasCR.cotaDireita);
@@ -333,18 +333,18 @@ public partial class SecoesControl : UserControl
 
             string ITN = MatrizTextos[linhaMatriz, 3].ToString();
             string TipoCS = "CR";
-            double desnivel = MatrizdeDados[linhaMatriz, 5];
+            double alturaEstrutura = MatrizdeDados[linhaMatriz, 5];
 
 
 
-            var torre = new LocacaoCR.TorreInfo(ITN, TipoCS, desnivel, X1PLANTASECAO, Y1PLANTASECAO,
-                    ALTURADIGITADA, X2PLANTASECAO, Y2PLANTASECAO);
+            var torre = new LocacaoCR.TorreInfo(ITN, TipoCS, alturaEstrutura, X1PLANTASECAO, Y1PLANTASECAO,
+                    Z1PLANTASECAO, X2PLANTASECAO, Y2PLANTASECAO);
 
      
 
             LocacaoCR janelaDXF = new LocacaoCR(
                 Z3Cota, Z3Inferior, Z3CotaDelta, Z3InferiorDelta,
-                torre, pontotorre3D, pontovante3D,
+                torre, pontoanterior3D, pontovante3D,
                 MatrizdeDados,
                 MatrizTextos,
                 triangulos,

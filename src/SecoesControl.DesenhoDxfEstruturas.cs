@@ -201,12 +201,12 @@ namespace JalsaFen
             //----------------------------------------------------------------
             // 1) Leitura de campos da matriz de dados / Globais
             //----------------------------------------------------------------
-            double Progressiva = MatrizdeDados[linhaMatriz, 6];
-            double Cota = MatrizdeDados[linhaMatriz, 7];
+            double xEstacao = MatrizdeDados[linhaMatriz, 6];
+            double yEstacao = MatrizdeDados[linhaMatriz, 7];
             double cotaTapume = MatrizdeDados[linhaMatriz, 8];
 
-            double Deflexao=MatrizdeDados[linhaMatriz, 9];
-            double Formacao= MatrizdeDados[linhaMatriz, 10];
+            double xVante=MatrizdeDados[linhaMatriz, 9];
+            double yVante= MatrizdeDados[linhaMatriz, 10];
 
             // Tamanho de cada perna
             double Distancia = larguraAtual;
@@ -218,8 +218,8 @@ namespace JalsaFen
             // 2) Calcular pontos 3,4,5,6
             //----------------------------------------------------------------
             CalcularTodosPontosDIRDXF(
-                Progressiva, Cota,
-                Deflexao, Formacao,
+                xEstacao, yEstacao,
+                xVante, yVante,
                 Distancia,
                 angPernaE,
                 angDIR,
@@ -403,28 +403,28 @@ namespace JalsaFen
             //----------------------------------------------------------------
             // 1) Leitura de campos da matriz de dados / Globais
             //----------------------------------------------------------------
-            double Progressiva = MatrizdeDados[linhaMatriz, 6];
-            double Cota = MatrizdeDados[linhaMatriz, 7];
+            double xEstacao = MatrizdeDados[linhaMatriz, 6];
+            double yEstacao = MatrizdeDados[linhaMatriz, 7];
             double cotaTapume = MatrizdeDados[linhaMatriz, 8];
 
-            double Deflexao=MatrizdeDados[linhaMatriz, 9];
-            double Formacao= MatrizdeDados[linhaMatriz, 10];
+            double xVante=MatrizdeDados[linhaMatriz, 9];
+            double yVante= MatrizdeDados[linhaMatriz, 10];
 
             // Tamanho de cada perna
             double Distancia = larguraAtual;
 
             double angPernaE = GlobaisSecoes.AngPernaSC;
-            double angDIR = GlobaisSecoes.AngESQuerda/2;
+            double angESQ = GlobaisSecoes.AngESQuerda/2;
 
             //----------------------------------------------------------------
             // 2) Calcular pontos 3,4,5,6
             //----------------------------------------------------------------
             CalcularTodosPontosESQDXF(
-                Progressiva, Cota,
-                Deflexao, Formacao,
+                xEstacao, yEstacao,
+                xVante, yVante,
                 Distancia,
                 angPernaE,
-                angDIR,
+                angESQ,
                 out var p3, out var p4, out var p5, out var p6
             );
 
@@ -606,12 +606,12 @@ namespace JalsaFen
         )
         {
             // 1) Leitura de campos
-            double Progressiva = MatrizdeDados[linhaMatriz, 6];
-            double Cota = MatrizdeDados[linhaMatriz, 7];
+            double xEstacao = MatrizdeDados[linhaMatriz, 6];
+            double yEstacao = MatrizdeDados[linhaMatriz, 7];
             double cotaTapume = MatrizdeDados[linhaMatriz, 8];
 
-            double Deflexao=MatrizdeDados[linhaMatriz, 9];
-            double Formacao= MatrizdeDados[linhaMatriz, 10];
+            double xVante=MatrizdeDados[linhaMatriz, 9];
+            double yVante= MatrizdeDados[linhaMatriz, 10];
 
             // Ex.: 'largura'
             double Distancia = larguraAtual;
@@ -620,8 +620,8 @@ namespace JalsaFen
 
             // 2) Calcular pontos 3,4,5,6
             CalcularTodosPontosDXF(
-                Progressiva, Cota,
-                Deflexao, Formacao, 
+                xEstacao, yEstacao,
+                xVante, yVante, 
                 Distancia,
                 angPernaE,
                 out var p3, out var p4, out var p5, out var p6

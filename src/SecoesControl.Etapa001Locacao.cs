@@ -32,8 +32,8 @@ namespace JalsaFen {
                 string nomeP = item.TorreN?.ToString() ?? "";
                 string tipoP = item.Tipo?.ToString() ?? "";
                 double alturaP = Convert.ToDouble(item.Altura ?? "0");
-                double forcaPX = Convert.ToDouble(item.CoordenadaX ?? "0");
-                double forcaPY = Convert.ToDouble(item.CoordenadaY ?? "0");
+                double coordPX = Convert.ToDouble(item.CoordenadaX ?? "0");
+                double coordPY = Convert.ToDouble(item.CoordenadaY ?? "0");
                 double cotaZP = Convert.ToDouble(item.CotaZ ?? "0");
                 double progt = Convert.ToDouble(item.ProgT ?? "0");
                 double angT = Convert.ToDouble(item.AngT ?? "0");
@@ -52,7 +52,7 @@ namespace JalsaFen {
                 double XAFC = Convert.ToDouble(item.AFC ?? "0");
                 double XAFD = Convert.ToDouble(item.AFD ?? "0");
                 double extensao = Convert.ToDouble(item.Extensao ?? "0");
-                double YExt = Convert.ToDouble(item.DH ?? "0");
+                double dh = Convert.ToDouble(item.DH ?? "0");
                 string textoPE = item.PeRef?.ToString() ?? "";
                 double cotaPEREF = Convert.ToDouble(item.CotaPeRef ?? "0");
                 double cta = Convert.ToDouble(item.CTA ?? "0");
@@ -74,17 +74,17 @@ namespace JalsaFen {
                     }
                     if (ContP == 1) {
                         if (XAnteriorLoc == 0) {
-                            XAnteriorLoc = forcaPX; YAnteriorLoc = forcaPY;
+                            XAnteriorLoc = coordPX; YAnteriorLoc = coordPY;
                             MatrizdeDados[LinhasDados, 1] = XAnteriorLoc;
                             MatrizdeDados[LinhasDados, 2] = YAnteriorLoc;
                             j++;
                         } else if (XAtualLoc == 0) {
-                            XAtualLoc = forcaPX; YAtualLoc = forcaPY;
+                            XAtualLoc = coordPX; YAtualLoc = coordPY;
                             MatrizTextos[LinhasDados, 3] = nomeP;
                             MatrizTextos[LinhasDados, 4] = tipoP;
                             MatrizdeDados[LinhasDados, 5] = alturaP;
-                            MatrizdeDados[LinhasDados, 6] = forcaPX;
-                            MatrizdeDados[LinhasDados, 7] = forcaPY;
+                            MatrizdeDados[LinhasDados, 6] = coordPX;
+                            MatrizdeDados[LinhasDados, 7] = coordPY;
                             MatrizdeDados[LinhasDados, 8] = cotaZP;
                             MatrizdeDados[LinhasDados, 33] = progt;
                             MatrizdeDados[LinhasDados, 34] = angT;
@@ -106,7 +106,7 @@ namespace JalsaFen {
                             MatrizdeDadosDXF[LinhasDados, 24] = XAFD;
                            
                             MatrizdeDadosDXF[LinhasDados, 25] = extensao;
-                            MatrizdeDadosDXF[LinhasDados, 26] = YExt;
+                            MatrizdeDadosDXF[LinhasDados, 26] = dh;
                             MatrizTextos[LinhasDados, 27] = textoPE;
                             MatrizdeDadosDXF[LinhasDados, 28] = cotaPEREF;
                             MatrizdeDadosDXF[LinhasDados, 29] = cta;
@@ -127,7 +127,7 @@ namespace JalsaFen {
                         } else {
 
                             if ((XAnteriorLoc != 0) && (XAtualLoc != 0)) {
-                                XAtualLoc = forcaPX; YAtualLoc = forcaPY;
+                                XAtualLoc = coordPX; YAtualLoc = coordPY;
                                 MatrizdeDados[LinhasDados, 9] = XAtualLoc;
                                 MatrizdeDados[LinhasDados, 10] = YAtualLoc;
                                 LinhasDados += 1;
@@ -138,7 +138,7 @@ namespace JalsaFen {
 
                     }
                     else if (ContP == 2) {
-                        XAtualLoc = forcaPX; YAtualLoc = forcaPY;
+                        XAtualLoc = coordPX; YAtualLoc = coordPY;
                         MatrizdeDados[LinhasDados, 9] = XAtualLoc;
                         MatrizdeDados[LinhasDados, 10] = YAtualLoc;
                         LinhasDados += 1;
@@ -154,17 +154,17 @@ namespace JalsaFen {
 
                     }
                 } else if (XAnteriorLoc == 0) {
-                    XAnteriorLoc = forcaPX; YAnteriorLoc = forcaPY;
+                    XAnteriorLoc = coordPX; YAnteriorLoc = coordPY;
                     MatrizdeDados[LinhasDados, 1] = XAnteriorLoc;
                     MatrizdeDados[LinhasDados, 2] = YAnteriorLoc;
                     j += 1;
                 } else if (XAtualLoc == 0) {
-                    XAtualLoc = forcaPX; YAtualLoc = forcaPY;
+                    XAtualLoc = coordPX; YAtualLoc = coordPY;
                     MatrizTextos[LinhasDados, 3] = nomeP;
                     MatrizTextos[LinhasDados, 4] = tipoP;
                     MatrizdeDados[LinhasDados, 5] = alturaP;
-                    MatrizdeDados[LinhasDados, 6] = forcaPX;
-                    MatrizdeDados[LinhasDados, 7] = forcaPY;
+                    MatrizdeDados[LinhasDados, 6] = coordPX;
+                    MatrizdeDados[LinhasDados, 7] = coordPY;
                     MatrizdeDados[LinhasDados, 8] = cotaZP;
                     MatrizdeDados[LinhasDados, 33] = progt;
                     MatrizdeDados[LinhasDados, 34] = angT;
@@ -186,7 +186,7 @@ namespace JalsaFen {
                     MatrizdeDadosDXF[LinhasDados, 24] = XAFD;
 
                     MatrizdeDadosDXF[LinhasDados, 25] = extensao;
-                    MatrizdeDadosDXF[LinhasDados, 26] = YExt;
+                    MatrizdeDadosDXF[LinhasDados, 26] = dh;
                     MatrizTextos[LinhasDados, 27] = textoPE;
                     MatrizdeDadosDXF[LinhasDados, 28] = cotaPEREF;
                     MatrizdeDadosDXF[LinhasDados, 29] = cta;
@@ -205,7 +205,7 @@ namespace JalsaFen {
                     j++;
 
                 } else {
-                    XAtualLoc = forcaPX; YAtualLoc = forcaPY;
+                    XAtualLoc = coordPX; YAtualLoc = coordPY;
                     MatrizdeDados[LinhasDados, 9] = XAtualLoc;
                     MatrizdeDados[LinhasDados, 10] = YAtualLoc;
                     LinhasDados += 1;

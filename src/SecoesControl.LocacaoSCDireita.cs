@@ -46,7 +46,7 @@ namespace JalsaFen
                 double AFLDBG = 0.0;
                 double PEFloraA, PEFloraB, PEFloraC;
 
-                double AFLMINUTO = GlobaisSecoes.AFLMinimoSC;
+                double AFLMINIMO = GlobaisSecoes.AFLMinimoSC;
                 double AFLMAXIMO = GlobaisSecoes.AFLMaximoSC;
 
                 // Variáveis para controle de incremento de profundidade
@@ -88,7 +88,7 @@ namespace JalsaFen
                         // ------------------------------------------------------------
 
                         // ✅ VERSÃO OTIMIZADA (1 CHAMADA)
-                        var (distA, distB, distC, distD) = CalcularCotasPontosDIR01(linhaMatriz);
+                        var (cotaA, cotaB, cotaC, cotaD) = CalcularCotasPontosDIR01(linhaMatriz);
 
                         // AJUSTE DIMENSIONAL AQUI
                         PEFla = PontoEstacao + dh + (GlobaisSecoes.PeTorre - PEFso);
@@ -102,10 +102,10 @@ namespace JalsaFen
                             double alvoEscolhido = 0;
                             switch (PosicaoGab)
                             {
-                                case 1: alvoEscolhido = distA; break;
-                                case 2: alvoEscolhido = distB; break;
-                                case 3: alvoEscolhido = distC; break;
-                                case 4: alvoEscolhido = distD; break;
+                                case 1: alvoEscolhido = cotaA; break;
+                                case 2: alvoEscolhido = cotaB; break;
+                                case 3: alvoEscolhido = cotaC; break;
+                                case 4: alvoEscolhido = cotaD; break;
                                 default: alvoEscolhido = 0; break;
                             }
 
@@ -114,7 +114,7 @@ namespace JalsaFen
 
                             if (afloramento > AFLMAXIMO) { break; }
 
-                            if (afloramento >= AFLMINUTO && afloramento <= AFLMAXIMO)
+                            if (afloramento >= AFLMINIMO && afloramento <= AFLMAXIMO)
                             {
                                 // --------------------------------------
                                 // LG-FS Largura da fundação Final torre

@@ -662,13 +662,13 @@ namespace JalsaFen
             double pos_X_Base = MatrizdeDados[linhaMatriz, 6];
             double pos_Y_Base = MatrizdeDados[linhaMatriz, 7];
             double SobreAltura = MatrizdeDados[linhaMatriz, 08];
-            double pos_X_Rocambo = MatrizdeDados[linhaMatriz, 9];
-            double pos_Y_Rocambo = MatrizdeDados[linhaMatriz, 10];
+            double pos_X_Vante = MatrizdeDados[linhaMatriz, 9];
+            double pos_Y_Vante = MatrizdeDados[linhaMatriz, 10];
 
             double dist = GlobaisSecoes.LarguraAtual / 2;
             double azimute = (90);
 
-            CalcularDoisPontosCR(pos_X_Base, pos_Y_Base, pos_X_Rocambo, pos_Y_Rocambo,
+            CalcularDoisPontosCR(pos_X_Base, pos_Y_Base, pos_X_Vante, pos_Y_Vante,
                                    dist, azimute,
                                    out var P1, out var P2);
 
@@ -746,13 +746,13 @@ namespace JalsaFen
             double pos_X_Base = MatrizdeDados[linhaMatriz, 06];
             double pos_Y_Base = MatrizdeDados[linhaMatriz, 7];
             double SobreAltura = MatrizdeDados[linhaMatriz, 08];
-            double pos_X_Rocambo = MatrizdeDados[linhaMatriz, 09];
-            double pos_Y_Rocambo = MatrizdeDados[linhaMatriz, 10];
+            double pos_X_Vante = MatrizdeDados[linhaMatriz, 09];
+            double pos_Y_Vante = MatrizdeDados[linhaMatriz, 10];
 
             double dist = larguraAtual;
             double azimute = (90);
 
-            CalcularTodosPontosDXFCR(pos_X_Base, pos_Y_Base, pos_X_Rocambo, pos_Y_Rocambo,
+            CalcularTodosPontosDXFCR(pos_X_Base, pos_Y_Base, pos_X_Vante, pos_Y_Vante,
                                                  dist, azimute,
                                                 out var P1, out var P2);
 

@@ -134,7 +134,7 @@ namespace JalsaFen
                     ? GlobaisSecoes.Autop_AlturaTexto : 0.6;
 
                 // Formação, nomes, valores (espelho VBA linhas 1231-1378)
-                string tipoSecao = MatrizTextos[linhaMatriz, 27] ?? "";
+                string peReferencia = MatrizTextos[linhaMatriz, 27] ?? "";
                 string numTorre = MatrizTextos[linhaMatriz, 3] ?? "";
                 string tipoTorre = MatrizTextos[linhaMatriz, 4] ?? "";
                 double alturaEstrut = MatrizdeDados[linhaMatriz, 5]; // 0-based: col6→[5]
@@ -142,7 +142,7 @@ namespace JalsaFen
                 double deflexEstrut = MatrizdeDados[linhaMatriz, 34];
                 double elevacEstrut = MatrizdeDados[linhaMatriz, 8]; // 0-based: col9→[8]
 
-                double alturaPA_V = MatrizdeDadosDXF[linhaMatriz, 26];  // deltaH
+                double deltaH = MatrizdeDadosDXF[linhaMatriz, 26];  // deltaH
                 double formacaoEstrut = MatrizdeDadosDXF[linhaMatriz, 25];
 
                 double alturaPeA = MatrizdeDadosDXF[linhaMatriz, GlobaisSecoes.IndicePA];
@@ -215,16 +215,16 @@ namespace JalsaFen
                     ColocarTextoEmPosicaoSecResult(GlobaisSecoes.Autop_AflorPeD_X, GlobaisSecoes.Autop_AflorPeD_Y, htPdOff.ToString("0.00"), AciColor.Default, ref dxf);
                 // DeltaH
                 if (GlobaisSecoes.Autop_DeltaH_X != 0 || GlobaisSecoes.Autop_DeltaH_Y != 0)
-                    ColocarTextoEmPosicaoSecResult(GlobaisSecoes.Autop_DeltaH_X, GlobaisSecoes.Autop_DeltaH_Y, alturaPA_V.ToString("0.00"), AciColor.Default, ref dxf);
+                    ColocarTextoEmPosicaoSecResult(GlobaisSecoes.Autop_DeltaH_X, GlobaisSecoes.Autop_DeltaH_Y, deltaH.ToString("0.00"), AciColor.Default, ref dxf);
 
                 // Formação da Estrutura (espelho VBA linhas 1346-1364)
                 if (GlobaisSecoes.Autop_FormacaoEstrutura_X != 0 || GlobaisSecoes.Autop_FormacaoEstrutura_Y != 0)
                 {
                     double alturaCorreta = 0;
-                    if (tipoSecao.Equals(nPA, StringComparison.OrdinalIgnoreCase)) alturaCorreta = alturaPeA;
-                    else if (tipoSecao.Equals(nPB, StringComparison.OrdinalIgnoreCase)) alturaCorreta = alturaPeB;
-                    else if (tipoSecao.Equals(nPC, StringComparison.OrdinalIgnoreCase)) alturaCorreta = alturaPeC;
-                    else if (tipoSecao.Equals(nPD, StringComparison.OrdinalIgnoreCase)) alturaCorreta = alturaPeD;
+                    if (peReferencia.Equals(nPA, StringComparison.OrdinalIgnoreCase)) alturaCorreta = alturaPeA;
+                    else if (peReferencia.Equals(nPB, StringComparison.OrdinalIgnoreCase)) alturaCorreta = alturaPeB;
+                    else if (peReferencia.Equals(nPC, StringComparison.OrdinalIgnoreCase)) alturaCorreta = alturaPeC;
+                    else if (peReferencia.Equals(nPD, StringComparison.OrdinalIgnoreCase)) alturaCorreta = alturaPeD;
 
                     string textoFormacao = string.Format("{0:0.00}-{1:0.00}", formacaoEstrut, alturaCorreta);
                     ColocarTextoEmPosicaoSecResult(GlobaisSecoes.Autop_FormacaoEstrutura_X, GlobaisSecoes.Autop_FormacaoEstrutura_Y, textoFormacao, AciColor.Default, ref dxf);
@@ -235,22 +235,22 @@ namespace JalsaFen
 
                 if (GlobaisSecoes.Autop_CircPA_X != 0 || GlobaisSecoes.Autop_CircPA_Y != 0)
                 {
-                    if (tipoSecao.Equals(nPA, StringComparison.OrdinalIgnoreCase))
+                    if (peReferencia.Equals(nPA, StringComparison.OrdinalIgnoreCase))
                     { Circle c = new Circle(new Vector2(GlobaisSecoes.Autop_CircPA_X, GlobaisSecoes.Autop_CircPA_Y), raioCirc) { Layer = layer0, Color = AciColor.Yellow }; dxf.Entities.Add(c); }
                 }
                 if (GlobaisSecoes.Autop_CircPB_X != 0 || GlobaisSecoes.Autop_CircPB_Y != 0)
                 {
-                    if (tipoSecao.Equals(nPB, StringComparison.OrdinalIgnoreCase))
+                    if (peReferencia.Equals(nPB, StringComparison.OrdinalIgnoreCase))
                     { Circle c = new Circle(new Vector2(GlobaisSecoes.Autop_CircPB_X, GlobaisSecoes.Autop_CircPB_Y), raioCirc) { Layer = layer0, Color = AciColor.Yellow }; dxf.Entities.Add(c); }
                 }
                 if (GlobaisSecoes.Autop_CircPC_X != 0 || GlobaisSecoes.Autop_CircPC_Y != 0)
                 {
-                    if (tipoSecao.Equals(nPC, StringComparison.OrdinalIgnoreCase))
+                    if (peReferencia.Equals(nPC, StringComparison.OrdinalIgnoreCase))
                     { Circle c = new Circle(new Vector2(GlobaisSecoes.Autop_CircPC_X, GlobaisSecoes.Autop_CircPC_Y), raioCirc) { Layer = layer0, Color = AciColor.Yellow }; dxf.Entities.Add(c); }
                 }
                 if (GlobaisSecoes.Autop_CircPD_X != 0 || GlobaisSecoes.Autop_CircPD_Y != 0)
                 {
-                    if (tipoSecao.Equals(nPD, StringComparison.OrdinalIgnoreCase))
+                    if (peReferencia.Equals(nPD, StringComparison.OrdinalIgnoreCase))
                     { Circle c = new Circle(new Vector2(GlobaisSecoes.Autop_CircPD_X, GlobaisSecoes.Autop_CircPD_Y), raioCirc) { Layer = layer0, Color = AciColor.Yellow }; dxf.Entities.Add(c); }
                 }
 

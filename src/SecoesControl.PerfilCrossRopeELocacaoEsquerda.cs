@@ -78,7 +78,7 @@ namespace JalsaFen
                 string arrebPDIR = "F";
 
                 // Polyline na face esquerda (direitaPintura = false), vermelha
-                var (polySolo, corLinhaSolo) = CriarPolylineEstruturaESQDIR(
+                var (polyEsq, corLinhaEsq) = CriarPolylineEstruturaESQDIR(
                     listaCotaP3,
                     direitaPintura: false,
                     corLinha: netDxf.AciColor.Red,
@@ -87,7 +87,7 @@ namespace JalsaFen
 
 
                 // Polyline na face direita (direitaPintura = true), azul
-                var (polyMasp, corLinhaMasp) = CriarPolylineEstruturaESQDIR(
+                var (polyDir, corLinhaDir) = CriarPolylineEstruturaESQDIR(
                     listaCotaP5,
                     direitaPintura: true,
                     corLinha: netDxf.AciColor.Blue,
@@ -98,11 +98,11 @@ namespace JalsaFen
 
 
                 // Adicionar polylines no DXF
-                if (polySolo != null)
-                    dxf.Entities.Add(polySolo);
+                if (polyEsq != null)
+                    dxf.Entities.Add(polyEsq);
 
-                if (polyMasp != null)
-                    dxf.Entities.Add(polyMasp);
+                if (polyDir != null)
+                    dxf.Entities.Add(polyDir);
 
 
                 // ---------------------------------------------------------------------
@@ -123,15 +123,15 @@ namespace JalsaFen
                 // === Arrebites: últimos vértices das duas polylines ===
 
                 // ESQUERDA
-                if (polySolo != null && polySolo.Vertexes.Count > 0)
+                if (polyEsq != null && polyEsq.Vertexes.Count > 0)
                 {
-                    var ultimoE = polySolo.Vertexes.Last();
+                    var ultimoE = polyEsq.Vertexes.Last();
 
                     EscreverTextoSimples(
                         x: ultimoE.Position.X + 0.5,
                         y: ultimoE.Position.Y + 0.5,
                         texto: arrebPESQ,
-                        cor: corLinhaSolo,
+                        cor: corLinhaEsq,
                         dxf: dxf,
                         camada: layer0,
                         estilo: estiloArialLetras,
@@ -140,15 +140,15 @@ namespace JalsaFen
                 }
 
                 // DIREITA
-                if (polyMasp != null && polyMasp.Vertexes.Count > 0)
+                if (polyDir != null && polyDir.Vertexes.Count > 0)
                 {
-                    var ultimoD = polyMasp.Vertexes.Last();
+                    var ultimoD = polyDir.Vertexes.Last();
 
                     EscreverTextoSimples(
                         x: ultimoD.Position.X - 0.5,   // para o lado oposto (negativo)
                         y: ultimoD.Position.Y + 0.5,
                         texto: arrebPDIR,
-                        cor: corLinhaMasp,
+                        cor: corLinhaDir,
                         dxf: dxf,
                         camada: layer0,
                         estilo: estiloArialLetras,
@@ -166,14 +166,14 @@ namespace JalsaFen
                 double alturaTexto = GlobaisSecoes.Cross_AlturaTexto > 0 ? GlobaisSecoes.Cross_AlturaTexto : 0.60;
 
                 // Para escrever cada atribute em sua posição exata relativa aos grips do modelo
-                string YLaY1spYspY = MatrizTextos[linhaMatriz, 27] ?? "";  // direção 'E' ou 'F'         
+                string peReferencia = MatrizTextos[linhaMatriz, 27] ?? "";  // direção 'E' ou 'F'         
                 string nomeTorre = MatrizTextos[linhaMatriz, 3] ?? "";  // Torre       
                 string tipoTorre = MatrizTextos[linhaMatriz, 4] ?? "";  // tipo estruturaCSimbolo            
                 double alturaEstrutura = MatrizdeDados[linhaMatriz, 5];  // Altura estrutura        
                 double kmProg = MatrizdeDados[linhaMatriz, 33];  // Progressiva            
                 double elevacaoSimb = MatrizdeDados[linhaMatriz, 8];  // cota simbólica            
-                double ponta30 = MatrizdeDadosDXF[linhaMatriz, 26];  // DeltaY total            
-                double salienteEsq = MatrizdeDadosDXF[linhaMatriz, 25];  // formação estrutura            
+                double deltaH = MatrizdeDadosDXF[linhaMatriz, 26];  // DeltaY total            
+                double extensao = MatrizdeDadosDXF[linhaMatriz, 25];  // formação estrutura            
                 double mCabecaEsq = MatrizdeDadosDXF[linhaMatriz, 13];  // mastro E            
                 double mCabecaDir = MatrizdeDadosDXF[linhaMatriz, 16];  // mastro F            
                 double mPeEsq = MatrizdeDadosDXF[linhaMatriz, 12];  // afloramento E            
@@ -374,7 +374,7 @@ namespace JalsaFen
                 // TAG_DELTA_HORIZONTAL
                 if (GlobaisSecoes.Cross_DeltaH_X != 0.0 || GlobaisSecoes.Cross_DeltaH_Y != 0.0)
                 {
-                    string Delta_H = ponta30.ToString("0.00");
+                    string Delta_H = deltaH.ToString("0.00");
 
                     EscreverTexto(
                         x: GlobaisSecoes.Cross_DeltaH_X,
@@ -392,11 +392,11 @@ namespace JalsaFen
                 if (GlobaisSecoes.Cross_FormacaoEstrutura_X != 0.0 || GlobaisSecoes.Cross_FormacaoEstrutura_Y != 0.0)
                 {
                     double Spz = 0; // Salientes de Norte(Spz)
-                    if (YLaY1spYspY.Equals(arrebPESQ, StringComparison.OrdinalIgnoreCase))
+                    if (peReferencia.Equals(arrebPESQ, StringComparison.OrdinalIgnoreCase))
                         Spz = mCabecaEsq;
-                    else if (YLaY1spYspY.Equals(arrebPDIR, StringComparison.OrdinalIgnoreCase))
+                    else if (peReferencia.Equals(arrebPDIR, StringComparison.OrdinalIgnoreCase))
                         Spz = mCabecaDir;
-                    string Form_Estrutura = string.Format("{0:0.00}-{1:0.00}", salienteEsq, Spz);
+                    string Form_Estrutura = string.Format("{0:0.00}-{1:0.00}", extensao, Spz);
 
                     EscreverTexto(
                         x: GlobaisSecoes.Cross_FormacaoEstrutura_X,
@@ -493,7 +493,7 @@ namespace JalsaFen
                 double AFLMinimoSC = GlobaisSecoes.AFLMinimoSC;
                 double AFLMaximoSC = GlobaisSecoes.AFLMaximoSC;
 
-                double prof_medida_e = 0, prof_medida_f = 0, aflor_medido_e = 0, aflor_medido_f = 0;
+                double aflor_medido_e = 0, aflor_medido_f = 0;
                 double aflor_desligado_e = 0, aflor_desligado_f = 0;
 
                 // Só aplica a lógica para linhas SEM AGs (11/17 zerados).
@@ -533,11 +533,9 @@ namespace JalsaFen
                             default: cotaSoloForRef = 0.0; break;
                         }
 
-                        double cotaSoloFor = cotaSoloForRef;
-
                         while (tentativas < MAX_TENTATIVAS_ACRESCIMO)
                         {
-                            double prof = baseCalc - cotaSoloFor;
+                            double prof = baseCalc - cotaSoloForRef;
 
                             // Se a profundidade já passou do máximo,
                             // não adianta acrescentar mais corpo; sai do while desta PE.
@@ -562,8 +560,7 @@ namespace JalsaFen
                                     case 1:
                                         // PEsp COTA SIMB ESQD => PerfSoloEsq
                                         MatrizdeDados[linhaMatriz, 17] = PE;
-                                        prof_medida_e = prof;
-                                        MatrizdeDados[linhaMatriz, 21] = prof_medida_e;
+                                        MatrizdeDados[linhaMatriz, 21] = prof;
                                         acresTotal += acresTaliPe;
                                         MatrizdeDados[linhaMatriz, 26] = acresTotal;
                                         MatrizdeDados[linhaMatriz, 29] = baseCalc;
@@ -634,8 +631,7 @@ namespace JalsaFen
                                     case 2:
                                         // PEsp COTA SIMB ESQE => PerfSoloEsq
                                         MatrizdeDados[linhaMatriz, 18] = PE;
-                                        prof_medida_e = prof;
-                                        MatrizdeDados[linhaMatriz, 22] = prof_medida_e;
+                                        MatrizdeDados[linhaMatriz, 22] = prof;
                                         acresTotal += acresTaliPe;
                                         MatrizdeDados[linhaMatriz, 26] = acresTotal;
                                         MatrizdeDados[linhaMatriz, 30] = baseCalc;
@@ -707,8 +703,7 @@ namespace JalsaFen
                                     case 3:
                                         // PEsp COTA SIMB DIRD => PerfSoloDir
                                         MatrizdeDados[linhaMatriz, 19] = PE;
-                                        prof_medida_e = prof;
-                                        MatrizdeDados[linhaMatriz, 23] = prof_medida_e;
+                                        MatrizdeDados[linhaMatriz, 23] = prof;
                                         acresTotal += acresTaliPe;
                                         MatrizdeDados[linhaMatriz, 26] = acresTotal;
                                         MatrizdeDados[linhaMatriz, 31] = baseCalc;
@@ -781,12 +776,10 @@ namespace JalsaFen
                                     case 4:
                                         // PEsp COTA SIMB DIRE => PerfSoloDir
                                         MatrizdeDados[linhaMatriz, 20] = PE;
-                                        prof_medida_e = prof;
-                                        MatrizdeDados[linhaMatriz, 24] = prof_medida_e;
+                                        MatrizdeDados[linhaMatriz, 24] = prof;
 
                                         // Ext código legacy: PEsp Ext(0,25). Cotas Cabeça Est => PerfSoloEsq
-                                        prof_medida_f = dado.EXT;
-                                        MatrizdeDados[linhaMatriz, 25] = prof_medida_f;
+                                        MatrizdeDados[linhaMatriz, 25] = dado.EXT;
                                         acresTotal += acresTaliPe;
                                         MatrizdeDados[linhaMatriz, 26] = acresTotal;
                                         MatrizdeDados[linhaMatriz, 32] = baseCalc;

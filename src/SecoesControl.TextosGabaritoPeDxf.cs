@@ -105,9 +105,8 @@ namespace JalsaFen {
             double xExt = direita ? xIni + 2 : xIni - 2;
             poly.Vertexes.Add(new Polyline2DVertex(new Vector2(xIni, y)));
             poly.Vertexes.Add(new Polyline2DVertex(new Vector2(xExt, y)));
-            double x2 = direita ? x + larguraPe / 2 : x - larguraPe / 2;
-            double xInclinado = direita ? x2 - GlobaisSecoes.INCL : x2 + GlobaisSecoes.INCL;
-            poly.Vertexes.Add(new Polyline2DVertex(new Vector2(x2, y)));
+            double xInclinado = direita ? xIni - GlobaisSecoes.INCL : xIni + GlobaisSecoes.INCL;
+            poly.Vertexes.Add(new Polyline2DVertex(new Vector2(xIni, y)));
             poly.Vertexes.Add(new Polyline2DVertex(new Vector2(xInclinado, y + GlobaisSecoes.HGAB)));
             return poly;
         }
@@ -223,9 +222,8 @@ namespace JalsaFen {
             double xExt = direita ? xIni + 2 : xIni - 2;
             poly.Vertexes.Add(new Polyline2DVertex(new Vector2(xIni, y)));
             poly.Vertexes.Add(new Polyline2DVertex(new Vector2(xExt, y)));
-            double x2 = direita ? x + larguraPe / 2 : x - larguraPe / 2;
-            double xInclinado = direita ? x2 + 1 : x2 - 1;
-            poly.Vertexes.Add(new Polyline2DVertex(new Vector2(x2, y)));
+            double xInclinado = direita ? xIni + 1 : xIni - 1;
+            poly.Vertexes.Add(new Polyline2DVertex(new Vector2(xIni, y)));
             poly.Vertexes.Add(new Polyline2DVertex(new Vector2(xInclinado, y + 4)));
             return poly;
         }

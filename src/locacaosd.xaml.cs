@@ -595,16 +595,16 @@ namespace JalsaFen
 
             double altura = (double)TxtAlturaTorre.SelectedItem;
 
-            var ArePe = CmbPeA.SelectedItem as double?;
-            var BrePe = CmbPeB.SelectedItem as double?;
-            var CrePe = CmbPeC.SelectedItem as double?;
-            var DrePe = CmbPeD.SelectedItem as double?;
+            var peA = CmbPeA.SelectedItem as double?;
+            var peB = CmbPeB.SelectedItem as double?;
+            var peC = CmbPeC.SelectedItem as double?;
+            var peD = CmbPeD.SelectedItem as double?;
 
             // Atualiza os textboxes de Afloramento do Pés.
-            TxtPeA.Text = ArePe.HasValue ? CalcularAfloramento(altura, ArePe.Value, "A").ToString("0.##") : "";
-            TxtPeB.Text = BrePe.HasValue ? CalcularAfloramento(altura, BrePe.Value, "B").ToString("0.##") : "";
-            TxtPeC.Text = CrePe.HasValue ? CalcularAfloramento(altura, CrePe.Value, "C").ToString("0.##") : "";
-            TxtPeD.Text = DrePe.HasValue ? CalcularAfloramento(altura, DrePe.Value, "D").ToString("0.##") : "";
+            TxtPeA.Text = peA.HasValue ? CalcularAfloramento(altura, peA.Value, "A").ToString("0.##") : "";
+            TxtPeB.Text = peB.HasValue ? CalcularAfloramento(altura, peB.Value, "B").ToString("0.##") : "";
+            TxtPeC.Text = peC.HasValue ? CalcularAfloramento(altura, peC.Value, "C").ToString("0.##") : "";
+            TxtPeD.Text = peD.HasValue ? CalcularAfloramento(altura, peD.Value, "D").ToString("0.##") : "";
         }
         
         private double CalcularAfloramentoNovo(double altura, double pe, string nomePe)
@@ -649,10 +649,9 @@ namespace JalsaFen
                 _ => 0
             };
 
-            double alturaBase = valorPe;
             double cotaPCT = GlobaisSecoes.CotaPCTorre;
 
-            double Af = altTorre - alturaTorre + cotaPCT - alturaBase + elev;
+            double Af = altTorre - alturaTorre + cotaPCT - valorPe + elev;
             
             // *** Salva SOMENTE nas colunas do pé calculado ***
             if (nomePe == "A")
@@ -726,9 +725,7 @@ namespace JalsaFen
                 _ => 0
             };
 
-            double alturaBase = valorPe;
-
-            return GlobaisSecoes.CotaPCTorre - alturaBase + elev;
+            return GlobaisSecoes.CotaPCTorre - valorPe + elev;
         }
         #endregion
         

@@ -95,7 +95,7 @@ namespace JalsaFen
 
             this.Title = $"Torre {_info.Numero} — {_info.Tipo}";
 
-            this.Loaded += LocacaoSD_Loaded;
+            this.Loaded += LocacaoSE_Loaded;
         }
 
         public LocacaoSE()
@@ -117,7 +117,7 @@ namespace JalsaFen
             _triangulos = new List<(TerrenoPonto, TerrenoPonto, TerrenoPonto)>();
         }
 
-        private void LocacaoSD_Loaded(object? sender, RoutedEventArgs e)
+        private void LocacaoSE_Loaded(object? sender, RoutedEventArgs e)
         {
             DesenharPlanta();
             DesenharPerfil();
@@ -168,23 +168,19 @@ namespace JalsaFen
                 // Salvar dados da Torre a Pé Selecionado na matriz principal
                 if (RbPeA.IsChecked == true)
                 {
-                    double cotaTorreA = _matrizdeDadosPrincipal[_linhaMatriz, 29];
-                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = cotaTorreA;
+                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 29];
                 }
                 if (RbPeB.IsChecked == true)
                 {
-                    double cotaTorreB = _matrizdeDadosPrincipal[_linhaMatriz, 30];
-                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = cotaTorreB;
+                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 30];
                 }
                 if (RbPeC.IsChecked == true)
                 {
-                    double cotaTorreC = _matrizdeDadosPrincipal[_linhaMatriz, 31];
-                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = cotaTorreC;
+                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 31];
                 }
                 if (RbPeD.IsChecked == true)
                 {
-                    double cotaTorreD = _matrizdeDadosPrincipal[_linhaMatriz, 32];
-                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = cotaTorreD;
+                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 32];
                 }
 
                 // Atualiza matriz de textos sempre (mesmo sem combobox)
@@ -662,12 +658,8 @@ namespace JalsaFen
                 _ => 0
             };
 
-            var pegabarito = cotaPe_eixo;
-
-            var CotaPCTorre = GlobaisSecoes.CotaPCTorre;
-
             var diferencaGabarito = (alturaTorre - alturaGabarito +
-                                     CotaPCTorre - pegabarito + elevacao);
+                                     GlobaisSecoes.CotaPCTorre - cotaPe_eixo + elevacao);
 
             if (nomePe == "A")
             {
@@ -900,8 +892,8 @@ namespace JalsaFen
             double yTorre = _matrizdeDados[linhaMatriz, 7];
             double cotaPCTorre = _matrizdeDados[linhaMatriz, 8];
 
-            double retoXRe = _matrizdeDados[linhaMatriz, 9];
-            double retoYRe = _matrizdeDados[linhaMatriz, 10];
+            double xVante = _matrizdeDados[linhaMatriz, 9];
+            double yVante = _matrizdeDados[linhaMatriz, 10];
 
             GlobaisSecoes.CotaPCTorre = cotaPCTorre;
 
@@ -914,8 +906,8 @@ namespace JalsaFen
             CalcularTodosPontos(
                 xTorre,
                 yTorre,
-                retoXRe,
-                retoYRe,
+                xVante,
+                yVante,
                 metP1PS_PTE,
                 anguloPernaCentralAtual,
                 metAngESQuerda,

@@ -137,7 +137,6 @@ namespace JalsaFen
                 double peSC;
                 double elevacaoSC;
                 double extTemp;
-                double peA, peB, peC, peD;
                 double extSC;
 
                 // Cotas e larguras calculadas dos pés
@@ -147,23 +146,19 @@ namespace JalsaFen
                 // Atualiza valores da matriz com base nas seleções dos radio buttons e combos
                 if (RbPeA.IsChecked == true)
                 {
-                    peA = _matrizdeDadosPrincipal[_linhaMatriz, 29];
-                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = peA;
+                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 29];
                 }
                 if (RbPeB.IsChecked == true)
                 {
-                    peB = _matrizdeDadosPrincipal[_linhaMatriz, 30];
-                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = peB;
+                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 30];
                 }
                 if (RbPeC.IsChecked == true)
                 {
-                    peC = _matrizdeDadosPrincipal[_linhaMatriz, 31];
-                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = peC;
+                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 31];
                 }
                 if (RbPeD.IsChecked == true)
                 {
-                    peD = _matrizdeDadosPrincipal[_linhaMatriz, 32];
-                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = peD;
+                    _matrizdeDadosPrincipal[_linhaMatriz, 28] = _matrizdeDadosPrincipal[_linhaMatriz, 32];
                 }
 
                 // Salva o texto do pé de referência na matriz de textos, se não for null
@@ -622,8 +617,7 @@ namespace JalsaFen
 
             if (nomePe == "A")
             {
-                double valorCalculado = cotaP3 + ajuste;
-                _valoresPendentes[29] = valorCalculado;
+                _valoresPendentes[29] = cotaP3 + ajuste;
                 _valoresPendentes[35] = GlobaisSecoes.LarguraAtual;
             }
             if (nomePe == "B") { _valoresPendentes[30] = cotaP4 + ajuste; _valoresPendentes[36] = GlobaisSecoes.LarguraAtual; }
