@@ -192,20 +192,20 @@ namespace JalsaFen
             // A seleção final por contorno/máscara acontece depois do download.
             var contorno = _contornoUtm;
 
-            double lonMin = double.MaxValue, lonMax = double.MinValue;
             double latMin = double.MaxValue, latMax = double.MinValue;
+            double lonMin = double.MaxValue, lonMax = double.MinValue;
 
             foreach (var (E, N) in contorno)
             {
-                var (lat, lon) = UtmConverter.FromUtm(E, N, zonaUtm);
-                lonMin = Math.Min(lonMin, lon); lonMax = Math.Max(lonMax, lon);
+                var (lon, lat) = UtmConverter.FromUtm(E, N, zonaUtm);
                 latMin = Math.Min(latMin, lat); latMax = Math.Max(latMax, lat);
+                lonMin = Math.Min(lonMin, lon); lonMax = Math.Max(lonMax, lon);
             }
 
-            double margemLon = Math.Max((lonMax - lonMin) * 0.03, 0.001);
             double margemLat = Math.Max((latMax - latMin) * 0.03, 0.001);
-            lonMin -= margemLon; lonMax += margemLon;
+            double margemLon = Math.Max((lonMax - lonMin) * 0.03, 0.001);
             latMin -= margemLat; latMax += margemLat;
+            lonMin -= margemLon; lonMax += margemLon;
 
             SetOcupado(true);
             lblStatus.Text = "Baixando dados de elevação da OpenTopography…";
@@ -215,7 +215,7 @@ namespace JalsaFen
             {
                 // Download no thread de fundo
                 caminhoTiff = await OpenTopographyService.BaixarGeoTiffAsync(
-                    apiKey, lonMin, lonMax, latMin, latMax);
+                    apiKey, latMin, latMax, lonMin, lonMax);
 
                 lblStatus.Text = "Lendo grade de elevação…";
 

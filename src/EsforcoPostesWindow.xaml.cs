@@ -138,9 +138,9 @@ namespace JalsaFen
                 var est = g.Estrutura;
                 var tramo = _tramos.FirstOrDefault(t => t.NomeTramo == g.NomeTramo);
                 var cat = BuscarCatalogo(est.Tipo);
-                double setor = 0;
+                double anguloDeflexao = 0;
                 var vert = ResumoLocacaoService.EncontrarVertice(_vertices, est.Progressiva);
-                if (vert != null) setor = Math.Abs(vert.AnguloDeflexao);
+                if (vert != null) anguloDeflexao = Math.Abs(vert.AnguloDeflexao);
 
                 var critCond = tramo != null ? BuscarCriterio(tramo.Criterio) : null;
                 var critPR = tramo != null ? BuscarCriterio(tramo.CriterioPR1) : null;
@@ -161,7 +161,7 @@ namespace JalsaFen
                     VaoVante = g.Vao,
                     VaoMedio = double.IsNaN(g.VM) ? 0 : g.VM,
                     VaoBasico = critCond?.VaoBasico ?? 0,
-                    Angulo = setor,
+                    Angulo = anguloDeflexao,
                     LocacaoPoste = 1,
 
                     CriterioCondutorNome = tramo?.Criterio ?? "",

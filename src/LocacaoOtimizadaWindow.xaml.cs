@@ -319,7 +319,7 @@ namespace JalsaFen
 
             var candidatos = _candidatosSelecionados.Select(ParaCandidato).ToList();
 
-            var obstaculos = CoresObstaculosService.Carregar(_caminhoProjeto);
+            var tabelaObstaculos = CoresObstaculosService.Carregar(_caminhoProjeto);
 
             var resultado =
                 LocacaoAutomaticaService.Executar(
@@ -328,7 +328,7 @@ namespace JalsaFen
                     new PontoFixoAuto(_pontoInicial, estFixaInicial),
                     numeroInicial,
                     new PontoFixoAuto(_pontoFinal, estFixaFinal),
-                    candidatos, obstaculos);
+                    candidatos, tabelaObstaculos);
 
             if (!resultado.Sucesso)
             {

@@ -72,12 +72,12 @@ public partial class MainWindow : Window
     {
         if (sorted.Count < 2) return;
 
-        // Extrai parâmetros do critério: tração base e vão gravante
-        var (trac, vg) = CarregarDadosParaCatenaria(sorted, criterioNome);
+        // Extrai parâmetros do critério: tração base e peso do cabo
+        var (trac, pesoCabo) = CarregarDadosParaCatenaria(sorted, criterioNome);
         double tracaoEfetiva = tracaoManualOverride ?? trac;
-        if (tracaoEfetiva <= 0 || vg <= 0) return;
+        if (tracaoEfetiva <= 0 || pesoCabo <= 0) return;
 
-        double c = tracaoEfetiva / vg;
+        double c = tracaoEfetiva / pesoCabo;
         double escala = _escalaH * _escalaV;
         var brush = new SolidColorBrush(isPR1 ? CorPararaios1 : CorPararaios2);
         var brushEsfera = new SolidColorBrush(Colors.Orange);
@@ -128,7 +128,7 @@ public partial class MainWindow : Window
             var dot = new Ellipse { Width = 2.5, Height = 2.5, Fill = brush };
             Canvas.SetLeft(dot, es - 1.25);
             Canvas.SetTop(dot, hm - 1.25);
-            C(dot);
+            AdicionarEstrutura(dot);
         }
         double escala = _escalaH * _escalaV;
         double x  = est.Progressiva * _escalaH;
@@ -150,11 +150,11 @@ public partial class MainWindow : Window
 
         // Linha vertical: terreno → topo
         var vTerreno = new Line { X1 = x, Y1 = yTerreno, X2 = x, Y2 = yTopo, Stroke = brushEst, StrokeThickness = 1.5 };
-        C(vTerreno);
+        AdicionarEstrutura(vTerreno);
 
         // Haste do topo até F3 (condutores)
         var hasteF3 = new Line { X1 = x, Y1 = yTopo, X2 = x, Y2 = yF2, Stroke = brushCond, StrokeThickness = 1.0 };
-        C(hasteF3);
+        AdicionarEstrutura(hasteF3);
 
         // Condutores F1, F2, F3 no eixo da estrutura
         AddCircle(x, yTopo, brushF1);
@@ -163,12 +163,12 @@ public partial class MainWindow : Window
 
         // Haste PR1 a partir de F3
         var hastePR1 = new Line { X1 = x, Y1 = yF2, X2 = x, Y2 = yPR1, Stroke = brushPR1, StrokeThickness = 1.0 };
-        C(hastePR1);
+        AdicionarEstrutura(hastePR1);
         AddCircle(x, yPR1, brushPR1);
 
         // Haste PR2 a partir de F3
         var hastePR2 = new Line { X1 = x, Y1 = yF2, X2 = x, Y2 = yPR2, Stroke = brushPR2, StrokeThickness = 1.0 };
-        C(hastePR2);
+        AdicionarEstrutura(hastePR2);
         AddCircle(x, yPR2, brushPR2);
 
         // Textos rotacionados -90°, lendo de baixo para cima, empilhados da esquerda para direita
@@ -219,7 +219,7 @@ public partial class MainWindow : Window
                 Canvas.SetLeft(tb, x + 3);
                 Canvas.SetTop(tb, yBottom - 6 - (fileira + 1) * espacamento);
             }
-            C(tb);
+            AdicionarEstrutura(tb);
         }
     }
 

@@ -7,9 +7,6 @@ namespace JalsaFen;
 /// <summary>Partial class de MainWindow — auxiliares de desenho do perfil e do rompimento.</summary>
 public partial class MainWindow
 {
-    /// <summary>Adiciona um elemento ao canvas das estruturas.</summary>
-    private void C(UIElement el) => AdicionarEstrutura(el);
-
     /// <summary>Texto do rompimento no rompimentoCanvas.</summary>
     private void DrawLabel(string texto, double x, double y, Brush cor) => AdicionarTextoRompimento(texto, x, y, cor);
 

@@ -254,31 +254,31 @@ namespace JalsaFen
             {
                 bool ehExtremo = (i == 0 || i == sorted.Count - 1);
 
-                double value, value2, vgTemp;
+                double vaoMedio, vaoGravante, vaoGravanteTemp;
                 if (ehExtremo && mapaVmVg != null)
                 {
                     var key = ProgKeyVmVg(sorted[i].Progressiva);
                     if (mapaVmVg.TryGetValue(key, out var vmvg))
                     {
-                        value = vmvg.VM;
-                        value2 = vmvg.VG;
-                        vgTemp = vmvg.VGX;
+                        vaoMedio = vmvg.VM;
+                        vaoGravante = vmvg.VG;
+                        vaoGravanteTemp = vmvg.VGX;
                     }
                     else
                     {
-                        value = double.NaN;
-                        value2 = double.NaN;
-                        vgTemp = double.NaN;
+                        vaoMedio = double.NaN;
+                        vaoGravante = double.NaN;
+                        vaoGravanteTemp = double.NaN;
                     }
                 }
                 else
                 {
-                    value = ehExtremo ? double.NaN : CalcularVaoMedio(sorted, i);
-                    value2 = ehExtremo ? double.NaN : vaoGrav[i];
-                    vgTemp = ehExtremo ? double.NaN : vaoGravTemp[i];
+                    vaoMedio = ehExtremo ? double.NaN : CalcularVaoMedio(sorted, i);
+                    vaoGravante = ehExtremo ? double.NaN : vaoGrav[i];
+                    vaoGravanteTemp = ehExtremo ? double.NaN : vaoGravTemp[i];
                 }
 
-                DesenharEstrutura(sorted[i], value, value2, vgTemp);
+                DesenharEstrutura(sorted[i], vaoMedio, vaoGravante, vaoGravanteTemp);
             }
 
             DesenharInfoTramo(sorted[0], vaoBasico, tramo.NomeTramo);
@@ -291,8 +291,8 @@ namespace JalsaFen
             double x = e1.Progressiva * _escalaH;
             double baseY = BaseYCanvas - (e1.CotaTerreno - _cotaMin) * escalaVisual;
             var brush = new SolidColorBrush(CorTextos);
-            var inv = System.Globalization.CultureInfo.GetCultureInfo("pt-BR");
-            string strVaoBasico = double.IsNaN(vaoBasico) ? "XX,XX" : vaoBasico.ToString("F2", inv);
+            var ptBr = System.Globalization.CultureInfo.GetCultureInfo("pt-BR");
+            string strVaoBasico = double.IsNaN(vaoBasico) ? "XX,XX" : vaoBasico.ToString("F2", ptBr);
             string[] lines = new[] { $"Tramo={nomeTramo}", $"Vão Básico={strVaoBasico}" };
             for (int li = 0; li < lines.Length; li++)
             {
@@ -307,7 +307,7 @@ namespace JalsaFen
             if (sorted.Count < 2) return;
             double escalaVisual = _escalaH * _escalaV;
             var brush = new SolidColorBrush(CorTextos);
-            var inv = System.Globalization.CultureInfo.GetCultureInfo("pt-BR");
+            var ptBr = System.Globalization.CultureInfo.GetCultureInfo("pt-BR");
             double rotuloVaoPx = ParsearFonteConfig(_cfgTexto.TamanhoFonteVao, 7.0);
             for (int i = 0; i < sorted.Count - 1; i++)
             {
@@ -317,7 +317,7 @@ namespace JalsaFen
                 double yB = BaseYCanvas - (b.CotaTerreno + b.AlturaUtil + b.DistF1F2 + b.DistF2F3 - _cotaMin) * escalaVisual;
                 double yTopoVao = Math.Min(yA, yB) - 12;
                 double xMid = (a.Progressiva + b.Progressiva) / 2 * _escalaH;
-                var tb = new TextBlock { Text = vao.ToString("F2", inv), Foreground = brush, FontSize = rotuloVaoPx };
+                var tb = new TextBlock { Text = vao.ToString("F2", ptBr), Foreground = brush, FontSize = rotuloVaoPx };
                 tb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 Canvas.SetLeft(tb, xMid - tb.DesiredSize.Width / 2);
                 Canvas.SetTop(tb, yTopoVao);

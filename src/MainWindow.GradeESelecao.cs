@@ -118,23 +118,23 @@ namespace JalsaFen
                 double? k1 = null, k2 = null;
                 if (!string.IsNullOrEmpty(t.CriterioPR1))
                 {
-                    var (tracaoBaseF1, pesoBaseF1) = CatenariaService.ObterTracaoEPeso(
+                    var (tracaoBasePR1, pesoBasePR1) = CatenariaService.ObterTracaoEPeso(
                         Globais.CaminhoProjetoAtivo, t.CriterioPR1,
                         estOrdenadas, _criteriosCacheDesenho,
                         _cabosCacheDesenho ?? CaboCatalogo.Carregar());
-                    double tracaoEfetivaF1 = t.TracaoManualOverridePR1 ?? tracaoBaseF1;
-                    if (tracaoEfetivaF1 > 0 && pesoBaseF1 > 0)
-                        k1 = tracaoEfetivaF1 / pesoBaseF1;
+                    double tracaoEfetivaPR1 = t.TracaoManualOverridePR1 ?? tracaoBasePR1;
+                    if (tracaoEfetivaPR1 > 0 && pesoBasePR1 > 0)
+                        k1 = tracaoEfetivaPR1 / pesoBasePR1;
                 }
                 if (!string.IsNullOrEmpty(t.CriterioPR2))
                 {
-                    var (tracaoBaseF2, pesoBaseF2) = CatenariaService.ObterTracaoEPeso(
+                    var (tracaoBasePR2, pesoBasePR2) = CatenariaService.ObterTracaoEPeso(
                         Globais.CaminhoProjetoAtivo, t.CriterioPR2,
                         estOrdenadas, _criteriosCacheDesenho,
                         _cabosCacheDesenho ?? CaboCatalogo.Carregar());
-                    double tracaoEfetivaF2 = t.TracaoManualOverridePR2 ?? tracaoBaseF2;
-                    if (tracaoEfetivaF2 > 0 && pesoBaseF2 > 0)
-                        k2 = tracaoEfetivaF2 / pesoBaseF2;
+                    double tracaoEfetivaPR2 = t.TracaoManualOverridePR2 ?? tracaoBasePR2;
+                    if (tracaoEfetivaPR2 > 0 && pesoBasePR2 > 0)
+                        k2 = tracaoEfetivaPR2 / pesoBasePR2;
                 }
 
                 if (!kc.HasValue && !kc2.HasValue && !k1.HasValue && !k2.HasValue) continue;

@@ -96,7 +96,6 @@ public partial class MainWindow : Window
 
     public void DesenharRompimento(ResultadoRompimento res, double distSeg, double progressivaOBST, double cotaOBST)
     {
-        double progCrit = progressivaOBST; // alias for code below
         rompimentoCanvas.Children.Clear();
         _ultimoRompimento = null; // reset for this draw
         double scale = _escalaH * _escalaV;
@@ -104,17 +103,17 @@ public partial class MainWindow : Window
         var pt      = CultureInfo.GetCultureInfo("pt-BR");
 
         // Draw catenary skin using the cable of the active tramo's critério
-        double ht  = DesenharCatenaraRompimento(
+        double pesoCabo  = DesenharCatenaraRompimento(
                          res.Prog1, res.H1,
                          res.Prog2, res.H2,
                          res.TracaoRomp,
                          azul, scale);
         // Store DXF data for export
-        if (ht > 0)
-            _ultimoRompimento = new RompimentoDxfInfo(res, progressivaOBST, cotaOBST, distSeg, ht);
+        if (pesoCabo > 0)
+            _ultimoRompimento = new RompimentoDxfInfo(res, progressivaOBST, cotaOBST, distSeg, pesoCabo);
 
         // Vertical line at obstacle position (R1 and R2 heights)
-        double cx = progCrit * _escalaH;
+        double cx = progressivaOBST * _escalaH;
         double cyT = BaseYCanvas - (cotaOBST - _cotaMin) * scale;
         double cyR2 = BaseYCanvas - (res.CotaCaboObst - _cotaMin) * scale;
 
@@ -406,8 +405,8 @@ public partial class MainWindow : Window
     public void DesmembrarTramo(TramoLocado tramo, EstruturaLocada estruturaSplit)
     {
         var sorted = tramo.Estruturas.OrderBy(e => e.Progressiva).ToList();
-        int py1 = sorted.IndexOf(estruturaSplit);
-        if (py1 <= 0 || py1 >= sorted.Count - 1)
+        int idxDivisao = sorted.IndexOf(estruturaSplit);
+        if (idxDivisao <= 0 || idxDivisao >= sorted.Count - 1)
         {
             MessageBox.Show("Escolha uma estrutura intermediária do tramo — não pode ser a primeira nem a última.",
                 "Desmembrar Tramo", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -435,9 +434,9 @@ public partial class MainWindow : Window
             return;
         }
 
-        var listaA = sorted.Take(py1 + 1).ToList();
+        var listaA = sorted.Take(idxDivisao + 1).ToList();
         var listaB = new List<EstruturaLocada> { ClonarEstrutura(estruturaSplit) };
-        listaB.AddRange(sorted.Skip(py1 + 1));
+        listaB.AddRange(sorted.Skip(idxDivisao + 1));
 
         tramo.Estruturas = listaA;
         tramo.TracaoManualOverride      = null;

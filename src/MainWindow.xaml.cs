@@ -148,17 +148,17 @@ namespace JalsaFen
                 var alturasCabos = CatenariaService.CalcularAlturasCabosTravessia(
                     Globais.CaminhoProjetoAtivo, tv, progTravessia);
 
-                double alturaMin;
+                double alturaMaxima;
                 double syMin;
 
                 if (alturasCabos.Count == 0)
                 {
-                    alturaMin = cotaPontoEixo;
-                    DesenharBolinhaTravessia(sx, alturaMin, brush);
+                    alturaMaxima = cotaPontoEixo;
+                    DesenharBolinhaTravessia(sx, alturaMaxima, brush);
                 }
                 else
                 {
-                    alturaMin = alturasCabos.Max(c => c.Item1);
+                    alturaMaxima = alturasCabos.Max(c => c.Item1);
 
                     foreach (var (alturaCabo, afastamentoLateral) in alturasCabos)
                     {
@@ -185,7 +185,7 @@ namespace JalsaFen
                     travessiasCanvas.Children.Add(lblEixo);
                 }
 
-                syMin = BaseYCanvas - (alturaMin - _cotaMin) * _escalaH * _escalaV;
+                syMin = BaseYCanvas - (alturaMaxima - _cotaMin) * _escalaH * _escalaV;
 
                 var lbl = new TextBlock
                 {

@@ -29,8 +29,8 @@ public partial class PlantaDxfWindow : Window
 
         if (!string.IsNullOrEmpty(Globais.CaminhoProjetoAtivo))
         {
-            string basePasta = Path.GetFileNameWithoutExtension(Globais.NomeProjetoAtivo ?? "planta");
-            txtCaminho.Text = Path.Combine(Globais.CaminhoProjetoAtivo, basePasta + "_planta.dxf");
+            string nomeBase = Path.GetFileNameWithoutExtension(Globais.NomeProjetoAtivo ?? "planta");
+            txtCaminho.Text = Path.Combine(Globais.CaminhoProjetoAtivo, nomeBase + "_planta.dxf");
             btnGerar.IsEnabled = totalEst >= 2 || totalEstTrav > 0;
         }
     }

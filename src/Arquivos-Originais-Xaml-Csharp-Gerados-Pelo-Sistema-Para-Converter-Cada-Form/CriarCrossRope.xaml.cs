@@ -42,7 +42,7 @@ namespace JalsaFen
                 double anguloMastro = 90; // Ângulo formado pelos mastros - fixo em 90°
                 double alturaBase = 0;
                 double dis = 0;
-                double angulo = 0;
+                double acrescimoAltura = 0;
                 double precision = 0;
                 double larg = 0;
                 double extremidades = 0;
@@ -67,7 +67,7 @@ namespace JalsaFen
                 for (int i = 1; i <= 50; i++)
                 {
                     // altura da base do travessão
-                    alturaBase = menorAltura + angulo;
+                    alturaBase = menorAltura + acrescimoAltura;
                     
                     int x = quantAlturas - i;
                     dis = distMastros * x;
@@ -85,7 +85,7 @@ namespace JalsaFen
                     
                     gabarito.Add(formatted);
                     resultado += formatted + "\r\n";
-                    angulo += distMastros;
+                    acrescimoAltura += distMastros;
                     
                     if (alturaBase >= maiorAltura) break;
                 }

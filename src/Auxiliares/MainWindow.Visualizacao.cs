@@ -148,8 +148,8 @@ public partial class MainWindow
     // Desenha marcador circular amarelo na posição (prog, cota)
     private void DesenharMarcadorMedicao(double progressiva, double cota)
     {
-        double linhaX = progressiva * _escalaH;
-        double linhaY = BaseYCanvas - (cota - _cotaMin) * _escalaH * _escalaV;
+        double centroX = progressiva * _escalaH;
+        double centroY = BaseYCanvas - (cota - _cotaMin) * _escalaH * _escalaV;
         double marcRadius = 5 / _zoomFator;
 
         var marc = new Ellipse
@@ -160,8 +160,8 @@ public partial class MainWindow
             StrokeThickness = 1.5 / _zoomFator,
             Fill          = Brushes.Transparent
         };
-        Canvas.SetLeft(marc, linhaX - marcRadius);
-        Canvas.SetTop (marc, linhaY - marcRadius);
+        Canvas.SetLeft(marc, centroX - marcRadius);
+        Canvas.SetTop (marc, centroY - marcRadius);
         snapCanvas.Children.Add(marc);
     }
 

@@ -59,10 +59,10 @@ namespace JalsaFen
             // caso contrário, são calculadas a partir da posição do clique no canvas.
             if (_toolAtual == CadTool.PickObstaculo && e.LeftButton == MouseButtonState.Pressed)
             {
-                double yProg, yCotaPick;
+                double progPick, yCotaPick;
                 if (_snapObstaculoAtual.HasValue)
                 {
-                    yProg = _snapObstaculoAtual.Value.prog;
+                    progPick = _snapObstaculoAtual.Value.prog;
                     yCotaPick = _snapObstaculoAtual.Value.cota;
                 }
                 else
@@ -70,7 +70,7 @@ namespace JalsaFen
                     var pt = e.GetPosition(cadBorder);
                     double sxPick = (pt.X - _panOffsetX) / _zoomFator;
                     double syPick = (pt.Y - _panOffsetY) / _zoomFator;
-                    yProg = sxPick / _escalaH;
+                    progPick = sxPick / _escalaH;
                     yCotaPick = _cotaMin + ((BaseYCanvas - syPick) / (_escalaH * _escalaV));
                 }
 
@@ -81,7 +81,7 @@ namespace JalsaFen
                 AtualizarBotoesToolbar();
                 var cb = _callbackPickObstaculo;
                 _callbackPickObstaculo = null;
-                cb?.Invoke(yProg, yCotaPick);
+                cb?.Invoke(progPick, yCotaPick);
                 e.Handled = true;
                 return;
             }
@@ -423,10 +423,8 @@ namespace JalsaFen
                 && _snapPontoAtual != null)
             {
                 var snap = _snapPontoAtual;
-                double progClick = snap.Progressiva;
-                double cotaClick = snap.Cota;
 
-                MoverEstruturaParaPonto(progClick, cotaClick);
+                MoverEstruturaParaPonto(snap.Progressiva, snap.Cota);
 
                 _toolAtual = CadTool.Select;
                 cadBorder.Cursor = null;

@@ -219,12 +219,10 @@ public partial class Plano3DControl : UserControl
 
             if (t.Tramo != null && t.Tramo.Estruturas.Count > 0)
             {
-                var cores = coresTravessia;
-
                 // Aqui criamos uma lista com um tramo para reaproveitar o método antigo (cabos e estruturas)
                 var listaTramo = new List<TramoLocado> { t.Tramo };
-                var fg = DesenharEstruturasUnicas(listaTramo, origem, cores);
-                DesenharCabosDoTramo(t.Tramo, fg, cores);
+                var fg = DesenharEstruturasUnicas(listaTramo, origem, coresTravessia);
+                DesenharCabosDoTramo(t.Tramo, fg, coresTravessia);
             }
         }
 
@@ -252,9 +250,7 @@ public partial class Plano3DControl : UserControl
             _terrenoPontos3D.Add(p); // usado pelo centro de rotação
         }
 
-        Visual3DCollection lista = ViewportPlano3D.Children;
-
-        lista.Add(new LinesVisual3D
+        ViewportPlano3D.Children.Add(new LinesVisual3D
         {
             Points = ParaSegmentosDePolilinha(pontos),
             Thickness = EspessuraTerreno,
@@ -354,16 +350,16 @@ public partial class Plano3DControl : UserControl
             .ToList();
 
         // Lookup tração/peso dos critérios do tramo — calcula 1x por tramo e usa a partir daí.
-        var db = new Dictionary<string, CriterioModel>();
+        var criteriosCache = new Dictionary<string, CriterioModel>();
         var cabos = CaboCatalogo.Carregar();
-        var kv = Globais.CaminhoProjetoAtivo;
-        var (t1Cabo, p1Cabo) = CatenariaService.ObterTracaoEPeso(kv, tramo.Criterio, porCalculo, db, cabos, null);
+        var caminhoProjeto = Globais.CaminhoProjetoAtivo;
+        var (t1Cabo, p1Cabo) = CatenariaService.ObterTracaoEPeso(caminhoProjeto, tramo.Criterio, porCalculo, criteriosCache, cabos, null);
         double c1Cabo = p1Cabo > 0 ? (tramo.TracaoManualOverride ?? t1Cabo) / p1Cabo : 0;
 
         double c2Cabo = 0;
         if (string.IsNullOrEmpty(tramo.CriterioCirc2) == false)
         {
-            var (t2Cabo, p2Cabo) = CatenariaService.ObterTracaoEPeso(kv, tramo.CriterioCirc2, porCalculo, db, cabos, null);
+            var (t2Cabo, p2Cabo) = CatenariaService.ObterTracaoEPeso(caminhoProjeto, tramo.CriterioCirc2, porCalculo, criteriosCache, cabos, null);
             if (p2Cabo > 0) c2Cabo = (tramo.TracaoManualOverrideCirc2 ?? t2Cabo) / p2Cabo;
         }
 
@@ -373,13 +369,13 @@ public partial class Plano3DControl : UserControl
 
         if (string.IsNullOrEmpty(tramo.CriterioPR1) == false)
         {
-            var (tPR1, pPR1) = CatenariaService.ObterTracaoEPeso(kv, tramo.CriterioPR1, porCalculo, db, cabos, null);
+            var (tPR1, pPR1) = CatenariaService.ObterTracaoEPeso(caminhoProjeto, tramo.CriterioPR1, porCalculo, criteriosCache, cabos, null);
             if (pPR1 > 0) cr1 = (tramo.TracaoManualOverridePR1 ?? tPR1) / pPR1;
         }
 
         if (string.IsNullOrEmpty(tramo.CriterioPR2) == false)
         {
-            var (tPR2, pPR2) = CatenariaService.ObterTracaoEPeso(kv, tramo.CriterioPR2, porCalculo, db, cabos, null);
+            var (tPR2, pPR2) = CatenariaService.ObterTracaoEPeso(caminhoProjeto, tramo.CriterioPR2, porCalculo, criteriosCache, cabos, null);
             if (pPR2 > 0) cr2 = (tramo.TracaoManualOverridePR2 ?? tPR2) / pPR2;
         }
 

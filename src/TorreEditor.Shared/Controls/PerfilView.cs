@@ -136,12 +136,12 @@ namespace JalsaFen
             var brush = System.Windows.Media.Brushes.DarkGray;
             brush.Freeze();
 
-            string labelReena = TipoDaTorre == TipoTorre.CrossRope ? "ESQUERDA" : "RÉ";
+            string labelRe = TipoDaTorre == TipoTorre.CrossRope ? "ESQUERDA" : "RÉ";
             string labelVante = TipoDaTorre == TipoTorre.CrossRope ? "DIREITA" : "VANTE";
 
             // Ré (esquerda topo)
-            var textReena = new FormattedText(
-                labelReena,
+            var textoRe = new FormattedText(
+                labelRe,
                 System.Globalization.CultureInfo.CurrentCulture,
                 System.Windows.FlowDirection.LeftToRight,
                 typeface,
@@ -149,8 +149,8 @@ namespace JalsaFen
                 brush,
                 VisualTreeHelper.GetDpi(this).PixelsPerDip);
 
-            var posReena = ToScreen(-LarguraMaxima * 0.8, CotaMaxima * 0.95);
-            dc.DrawText(textReena, posReena);
+            var posRe = ToScreen(-LarguraMaxima * 0.8, CotaMaxima * 0.95);
+            dc.DrawText(textoRe, posRe);
 
             // Vante (direita topo)
             var textVante = new FormattedText(
@@ -194,8 +194,7 @@ namespace JalsaFen
             foreach (var kvp in Perfis)
             {
                 string label = kvp.Key;
-                var dados = kvp.Value;
-                var (larguras, cotas, cor) = dados;
+                var (larguras, cotas, cor) = kvp.Value;
 
                 if (larguras == null || cotas == null || larguras.Count < 2 || cotas.Count < 2) continue;
                 if (larguras.Count != cotas.Count) continue;
@@ -242,8 +241,7 @@ namespace JalsaFen
             foreach (var kvp in Perfis)
             {
                 string label = kvp.Key;
-                var dados = kvp.Value;
-                var (larguras, cotas, cor) = dados;
+                var (larguras, cotas, cor) = kvp.Value;
 
                 if (larguras == null || cotas == null || larguras.Count < 2 || cotas.Count < 2) continue;
                 if (larguras.Count != cotas.Count) continue;

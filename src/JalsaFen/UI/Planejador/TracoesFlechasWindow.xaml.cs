@@ -86,13 +86,13 @@ public partial class TracoesFlechasWindow : Window
 
         if (_criterioAtual == null || _caboAtual == null) return;
         if (_caboAtual.Peso <= 0) return;
-        if (!TryLerTemp(txtVaoBasico, out var vaoBasico) || vaoBasico <= 0) return;
-        if (!TryLerTemp(txtT1, out var t1)) return;
-        if (!TryLerTemp(txtT2, out var t2)) return;
-        if (!TryLerTemp(txtT3, out var t3)) return;
-        if (!TryLerTemp(txtT4, out var t4)) return;
-        if (!TryLerTemp(txtTVentoIni, out var tVentoIni)) return;
-        if (!TryLerTemp(txtTVentoFin, out var tVentoFin)) return;
+        if (!TryLerNumero(txtVaoBasico, out var vaoBasico) || vaoBasico <= 0) return;
+        if (!TryLerNumero(txtT1, out var t1)) return;
+        if (!TryLerNumero(txtT2, out var t2)) return;
+        if (!TryLerNumero(txtT3, out var t3)) return;
+        if (!TryLerNumero(txtT4, out var t4)) return;
+        if (!TryLerNumero(txtTVentoIni, out var tVentoIni)) return;
+        if (!TryLerNumero(txtTVentoFin, out var tVentoFin)) return;
 
         var criterioEfetivo = new CriterioModel
         {
@@ -160,7 +160,7 @@ public partial class TracoesFlechasWindow : Window
         });
     }
 
-    private static bool TryLerTemp(TextBox txt, out double valor)
+    private static bool TryLerNumero(TextBox txt, out double valor)
     {
         return double.TryParse(txt.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out valor) ||
                double.TryParse(txt.Text, NumberStyles.Any, CultureInfo.GetCultureInfo("pt-BR"), out valor);
