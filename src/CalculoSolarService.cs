@@ -75,11 +75,11 @@ namespace JalsaFen
             if (altitudeSolar <= 0)
                 return result; // sol abaixo do horizonte, sem radiação
 
-            double anguloAzimute = SenoGraus(anguloHorario)
+            double tanAzimute = SenoGraus(anguloHorario)
                 / (SenoGraus(loc.Latitude) * CosGraus(anguloHorario)
                    - CosGraus(loc.Latitude) * TangenteGraus(declinacao));
-            double azimuteSolar = (anguloHorario >= -180 && anguloHorario < 0 ? (anguloAzimute >= 0 ? 0 : 180) : (anguloAzimute >= 0 ? 180 : 360))
-                                  + ArcoTangenteGraus(anguloAzimute);
+            double azimuteSolar = (anguloHorario >= -180 && anguloHorario < 0 ? (tanAzimute >= 0 ? 0 : 180) : (tanAzimute >= 0 ? 180 : 360))
+                                  + ArcoTangenteGraus(tanAzimute);
             result.AzimuteSolar = azimuteSolar;
 
             double cosIncidencia = Math.Clamp(CosGraus(altitudeSolar) * CosGraus(azimuteSolar - loc.AzimuteLinha), -1.0, 1.0);

@@ -178,7 +178,6 @@ namespace JalsaFen
 
         private static double ResistenciaCA(DadosCondutorTermico cond, double tc)
         {
-            double resistividade;
             if (cond.ModoResistencia == ModoResistenciaCA.PorDatasheet)
             {
                 if (Math.Abs(cond.Temperatura2 - cond.Temperatura1) < 1e-9)
@@ -189,8 +188,7 @@ namespace JalsaFen
 
             double p20 = PropriedadesMaterialEletrico.Resistividade20(cond.Material);
             double coefTemp = PropriedadesMaterialEletrico.CoeficienteTemperatura(cond.Material);
-            resistividade = p20 * 1000.0 / cond.AreaMetalica * FatorEncordoamento * (1 + coefTemp * (tc - TemperaturaReferenciaResistividade));
-            return resistividade;
+            return p20 * 1000.0 / cond.AreaMetalica * FatorEncordoamento * (1 + coefTemp * (tc - TemperaturaReferenciaResistividade));
         }
 
         private static double CalcularQs(DadosCondutorTermico cond, DadosClimaTermico clima, double dM)

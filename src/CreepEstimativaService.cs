@@ -21,9 +21,9 @@ namespace JalsaFen
             if (areaAco <= 0)
                 return 1.0;
 
-            double modularPasta = areaAluminio + areaAco;
+            double areaTotal = areaAluminio + areaAco;
             double modularEquivAluminio = areaAluminio + RazaoModuloAcoAluminio * areaAco;
-            return modularPasta / modularEquivAluminio;
+            return areaTotal / modularEquivAluminio;
         }
 
         public static double EstimarDeformacao(TipoConstrutivoCabo tipo, double percentEDS,

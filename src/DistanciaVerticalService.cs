@@ -50,14 +50,14 @@ public static class DistanciaVerticalService
         var dvInterN1 = linha.PbV + PsTip + peTip;
         var dvInterN2 = dvLimN + PsTip;
         var dvS = linha.PbV + PsLim + peTip;
-        var dvEncN = linha.PbV + peLim;
+        var dvLimS = linha.PbV + peLim;
 
         linha.PeTip = Math.Round(peTip, 2);
         linha.PeLim = Math.Round(peLim, 2);
         linha.DVtipN = Math.Round(Math.Max(dvInterN1, dvInterN2), 2);
         linha.DVlimN = Math.Round(dvLimN, 2);
         linha.DVtipS = Math.Round(dvS, 2);
-        linha.DVlimS = Math.Round(dvEncN, 2);
+        linha.DVlimS = Math.Round(dvLimS, 2);
     }
 
     public static string GerarTextoDescritivo(DistanciaVerticalLinha linha, double tensaoKv, double sobretensaoPu, double fca)
@@ -141,7 +141,7 @@ $"Ressalta-se que, para tal estudo, adotou-se valores típicos de FCA e sobreten
         var dvInterN1 = linhaPropria.PbV + PsTip + peTipTotal;
         var dvInterN2 = dvLimN + PsTip;
         var dvS = linhaPropria.PbV + PsLim + peTipTotal;
-        var dvEncN = linhaPropria.PbV + peLimTotal;
+        var dvLimS = linhaPropria.PbV + peLimTotal;
 
         return new DistanciaVerticalLinha
         {
@@ -154,7 +154,7 @@ $"Ressalta-se que, para tal estudo, adotou-se valores típicos de FCA e sobreten
             DVtipN = Math.Round(Math.Max(dvInterN1, dvInterN2), 2),
             DVlimN = Math.Round(dvLimN, 2),
             DVtipS = Math.Round(dvS, 2),
-            DVlimS = Math.Round(dvEncN, 2),
+            DVlimS = Math.Round(dvLimS, 2),
         };
     }
 

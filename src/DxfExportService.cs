@@ -67,23 +67,21 @@ public static class DxfExportService
         // VG global (consecutivo entre tramos) para overlay "VG (X°C)": mapa progressiva key → (VM, VG, VGX).
         var vmvgMap = BuildVmVgMap(locacao);
 
-        PerfilData? p = perfil;
-
-        DrawBounds? b = ComputarBounds(tramos, p, locacao);
+        DrawBounds? b = ComputarBounds(tramos, perfil, locacao);
 
         if (b.HasValue)
             ExportarGrade(doc, ctx, b.Value, layGrade, layText);
 
-        if (p is not null)
-            ExportarPerfil(doc, ctx, p, layEixo, layEsq, layDir, layObs);
+        if (perfil is not null)
+            ExportarPerfil(doc, ctx, perfil, layEixo, layEsq, layDir, layObs);
 
         // Desenhar linhas de indicação dos vértices por cima (em laranja)
-        if (p is not null && b.HasValue)
-            ExportarVerticesPerfil(doc, ctx, p, b.Value, layVert, layText);
+        if (perfil is not null && b.HasValue)
+            ExportarVerticesPerfil(doc, ctx, perfil, b.Value, layVert, layText);
 
         // Marcadores das travessias (em laranja/amarelo)
-        if (p is not null && travessias is not null)
-            ExportarMarcadoresTravessias(doc, ctx, p, travessias, caminhoProjeto,
+        if (perfil is not null && travessias is not null)
+            ExportarMarcadoresTravessias(doc, ctx, perfil, travessias, caminhoProjeto,
                                          layTravMarca, layTravAltura, layText);
 
         var layersCondutor = new LayersCondutor(layCond, layF1, layF2, layF3);
@@ -96,22 +94,22 @@ public static class DxfExportService
 
         if (locacao?.Count >= 2)
         {
-            double yMinDxf = ComputarYMin(tramos, p, locacao, ctx);
-            yConteudoFinal = ExportarBarraProgressiva(doc, ctx, locacao, p, yMinDxf, layBarra, layText);
+            double yMinDxf = ComputarYMin(tramos, perfil, locacao, ctx);
+            yConteudoFinal = ExportarBarraProgressiva(doc, ctx, locacao, perfil, yMinDxf, layBarra, layText);
         }
 
         if (rompimento != null)
             ExportarRompimento(doc, ctx, rompimento, layRompim, layText);
 
         // Planta rebatida — faixa do eixo ± distLateral abaixo da barra de locação.
-        if (p is not null && p.Vertices.Count >= 2)
+        if (perfil is not null && perfil.Vertices.Count >= 2)
         {
-            double yMinDxf = ComputarYMin(tramos, p, locacao, ctx);
+            double yMinDxf = ComputarYMin(tramos, perfil, locacao, ctx);
             const double gapAcimaBarra = 15;
             double yTopoProjeto = (yConteudoFinal ?? yMinDxf - gapAcimaBarra * ctx.TxtH) - 10 * ctx.TxtH;
             IEnumerable<EstruturaLocada> estruturasLocadas = locacao?.Select(g => g.Estrutura)
                                                                ?? tramos.SelectMany(t => t.Estruturas);
-            ExportarFaixaPlantaRebatida(doc, ctx, p, estruturasLocadas,
+            ExportarFaixaPlantaRebatida(doc, ctx, perfil, estruturasLocadas,
                                         interferenciasDxf, interferenciasTextos,
                                         yTopoProjeto, layFaixa, layEsq, layDir, layObs,
                                         layEstr, layInterf, layText);
@@ -391,7 +389,7 @@ public static class DxfExportService
             if (!Plano3DGeometriaService.EncontrarCruzamentoAlinhamentos(
                     perfil.Vertices, t.Perfil.Vertices,
                     out double progMain, out double progTravessia,
-                    out double geomA, out double geomB, out double geomC, out double geomD))
+                    out double tanPrincipalX, out double tanPrincipalY, out double tanTravessiaX, out double tanTravessiaY))
                 continue;
 
             double xMarca = ctx.SX(progMain);
@@ -415,7 +413,7 @@ public static class DxfExportService
                 foreach ((double cotaCab, double afastamento) in alturas)
                 {
                     double desvio  = Plano3DGeometriaService.DesvioProgressivaPorAfastamentoLateral(
-                                         geomA, geomB, geomC, geomD, afastamento);
+                                         tanPrincipalX, tanPrincipalY, tanTravessiaX, tanTravessiaY, afastamento);
                     double progCab = progMain + desvio;
                     double cotaTer = InterpolarCotaPerfil(perfil.Pontos, progCab);
                     double xCab = ctx.SX(progCab);
@@ -678,8 +676,7 @@ public static class DxfExportService
         // ── Barra de cotas do terreno e progressiva ────────────────────────────
         if (perfil != null && perfil.Pontos.Count >= 2 && perfil.ExtensaoTotal > 0)
         {
-            double baseYCota = yBaseBarra;
-            double yCotaTer    = baseYCota - 7 * txtH;
+            double yCotaTer    = yBaseBarra - 7 * txtH;
             double yProg       = yCotaTer  - 10 * txtH;
             double yHorPerfil  = yProg     - 5 * txtH;
             yBaseEstr          = yHorPerfil;
@@ -688,8 +685,8 @@ public static class DxfExportService
             double xFimCota = Math.Max(ctx.SX(locacao.Last().Estrutura.Progressiva), ctx.SX(perfil.ExtensaoTotal));
             double xTxtCota = xInicioCota + 1.5 * txtH;
 
-            double[] yHorarios = { baseYCota, yCotaTer, yProg };
-            foreach (double yH in yHorarios)
+            double[] ysHorizontais = { yBaseBarra, yCotaTer, yProg };
+            foreach (double yH in ysHorizontais)
                 doc.Entities.Add(Ln(xInicioCota, yH, xFimCota, yH, layBarra));
             TxtAdd(doc, "COTA DAS ESTACAS (m)",        xTxtCota, yCotaTer + 3 * txtH, txtH, layText);
             TxtAdd(doc, "PROGRESSIVA DAS ESTACAS (m)", xTxtCota, yProg + 4.5 * txtH, txtH, layText);
@@ -979,8 +976,8 @@ public static class DxfExportService
         for (int i = 0; i < n; i++)
         {
             bool tEsq = i > 0, tDir = i < n - 1 && i < xk.Length;
-            double L = s[i].Progressiva;
-            vg[i] = tEsq && tDir ? xk[i] - xk[i - 1] : tEsq ? L - xk[i - 1] : tDir ? xk[i] - L : double.NaN;
+            double prog = s[i].Progressiva;
+            vg[i] = tEsq && tDir ? xk[i] - xk[i - 1] : tEsq ? prog - xk[i - 1] : tDir ? xk[i] - prog : double.NaN;
         }
         return vg;
     }
@@ -1016,8 +1013,8 @@ public static class DxfExportService
             doc.Entities.Add(Ln(xOb - sz, yCab, xOb + sz, yCab, layer));
             doc.Entities.Add(Ln(xOb - sz, yOb, xOb + sz, yOb, layer));
             double ySeg = ctx.SY(res.CotaCaboObst - info.DistSeg);
-            double dashLen = sz * 0.45, gapLen = sz * 0.28; double xd = xOb - sz;
-            while (xd < xOb + sz) { doc.Entities.Add(Ln(xd, ySeg, Math.Min(xd + gapLen, xOb + sz), ySeg, layer)); xd += dashLen; }
+            double passoTraco = sz * 0.45, compTraco = sz * 0.28; double xd = xOb - sz;
+            while (xd < xOb + sz) { doc.Entities.Add(Ln(xd, ySeg, Math.Min(xd + compTraco, xOb + sz), ySeg, layer)); xd += passoTraco; }
             double hTot = res.CotaCaboObst - info.CotaOBST - info.DistSeg;
             TxtAdd(doc, $"{hTot.ToString("F2", culture)}m", txtOff, yOb, ctx.TxtH, layer);
             TxtAdd(doc, $"{info.DistSeg.ToString("F2", culture)}m (dist.seg.)", txtOff, ySeg, ctx.TxtH, layer);

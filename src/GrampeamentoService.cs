@@ -107,9 +107,8 @@ namespace JalsaFen
                                             w2, cabo.ModElastInicial, cabo.Area,
                                             VB, cabo.CoefDilInicial, cabo.Ruptura);
                         double ha    = VB / (2.0 * Hm / cabo.Peso);
-                        double Fvb_k = Hm / cabo.Peso * ((Math.Exp(ha) + Math.Exp(-ha)) / 2.0 - 1.0);
                         Ttang[k] = Hm;
-                        Fvb[k]   = Fvb_k;
+                        Fvb[k]   = Hm / cabo.Peso * ((Math.Exp(ha) + Math.Exp(-ha)) / 2.0 - 1.0);
                     }
 
                     CalculoGramp(

@@ -59,10 +59,10 @@ public static class LocacaoAutomaticaService
             }
         };
 
-        double restante = final.Ponto.Progressiva;
+        double progFinal = final.Ponto.Progressiva;
         int numeroAuto = numeroInicial;
 
-        if (restante - inicial.Ponto.Progressiva > maiorVao)
+        if (progFinal - inicial.Ponto.Progressiva > maiorVao)
         {
             double tracaoVaoBasico = TracaoHorizontal(criterio, cabo, vaoBasicoEstimado);
             double cReal = tracaoVaoBasico / cabo.Peso;
@@ -70,7 +70,7 @@ public static class LocacaoAutomaticaService
             var ultima = torres[0];
             while (true)
             {
-                double vaoUltimaParaFinal = restante - ultima.Progressiva;
+                double vaoUltimaParaFinal = progFinal - ultima.Progressiva;
                 bool restanteCoberto = vaoUltimaParaFinal <= maiorVao;
 
                 // Vão final exato (degrau 2): só tenta se dentro dos limites e, é

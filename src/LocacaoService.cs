@@ -89,8 +89,8 @@ public static class LocacaoService
         }
 
         // ── Classifica vãos (Atirantado / Reduzido) ───────────────────────────
-        var vaoAtirantado = new double[Math.Max(0, n - 1)];
-        var vaoReduzido = new double[Math.Max(0, n - 1)];
+        var xk = new double[Math.Max(0, n - 1)];
+        var xkVgX = new double[Math.Max(0, n - 1)];
 
         for (int i = 0; i < n - 1; i++)
         {
@@ -114,13 +114,13 @@ public static class LocacaoService
                     H / w);
             }
 
-            vaoAtirantado[i] = ComputarXK(null);
-            vaoReduzido[i] = tempVgX.HasValue ? ComputarXK(tempVgX) : double.NaN;
+            xk[i] = ComputarXK(null);
+            xkVgX[i] = tempVgX.HasValue ? ComputarXK(tempVgX) : double.NaN;
         }
 
         // ── VG / VGX = distância entre os pontos XK adjacentes ───────────────
-        var vgArr = CalcularVgs(vaoAtirantado);
-        var vgxArr = tempVgX.HasValue ? CalcularVgs(vaoReduzido) : null;
+        var vgArr = CalcularVgs(xk);
+        var vgxArr = tempVgX.HasValue ? CalcularVgs(xkVgX) : null;
 
         // ── Monta lista final ─────────────────────────────────────────────────
         var resultado = new List<EstruturaGlobal>(n);

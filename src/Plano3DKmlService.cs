@@ -315,20 +315,20 @@ namespace JalsaFen
                 if (p2 > 0) cC2 = tC2 / p2;
             }
 
-            double cQ1 = 0;
+            double cPR1 = 0;
             if (!string.IsNullOrEmpty(tramo.CriterioPR1))
             {
-                var (tQ1, pQ1) = CatenariaService.ObterTracaoEPeso(
+                var (tPR1, pPR1) = CatenariaService.ObterTracaoEPeso(
                     caminhoProjeto, tramo.CriterioPR1, ordenadas, criteriosCache, cabos, null);
-                if (pQ1 > 0) cQ1 = tQ1 / pQ1;
+                if (pPR1 > 0) cPR1 = tPR1 / pPR1;
             }
 
-            double cQ2 = 0;
+            double cPR2 = 0;
             if (!string.IsNullOrEmpty(tramo.CriterioPR2))
             {
-                var (tQ2, pQ2) = CatenariaService.ObterTracaoEPeso(
+                var (tPR2, pPR2) = CatenariaService.ObterTracaoEPeso(
                     caminhoProjeto, tramo.CriterioPR2, ordenadas, criteriosCache, cabos, null);
-                if (pQ2 > 0) cQ2 = tQ2 / pQ2;
+                if (pPR2 > 0) cPR2 = tPR2 / pPR2;
             }
 
             for (int i = 0; i < ordenadas.Count - 1; i++)
@@ -360,19 +360,19 @@ namespace JalsaFen
                         estilosFase.F3, $"{tramo.NomeTramo} — C2 Fase 3 ({suffix})");
                 }
 
-                if (cQ1 > 0)
+                if (cPR1 > 0)
                 {
-                    ExportarCabo(sb, g1.Fixacao.PR1, g2.Fixacao.PR1, cQ1, origem, zonaUtm,
+                    ExportarCabo(sb, g1.Fixacao.PR1, g2.Fixacao.PR1, cPR1, origem, zonaUtm,
                         estiloPR1, $"{tramo.NomeTramo} — Pararraios 1 ({suffix})");
-                    ExportarEsferas(sb, tramo.EsferasPR1, e1, e2, g1.Fixacao.PR1, g2.Fixacao.PR1, cQ1,
+                    ExportarEsferas(sb, tramo.EsferasPR1, e1, e2, g1.Fixacao.PR1, g2.Fixacao.PR1, cPR1,
                         origem, zonaUtm, estiloEsfera);
                 }
 
-                if (cQ2 > 0)
+                if (cPR2 > 0)
                 {
-                    ExportarCabo(sb, g1.Fixacao.PR2, g2.Fixacao.PR2, cQ2, origem, zonaUtm,
+                    ExportarCabo(sb, g1.Fixacao.PR2, g2.Fixacao.PR2, cPR2, origem, zonaUtm,
                         estiloPR2, $"{tramo.NomeTramo} — Pararraios 2 ({suffix})");
-                    ExportarEsferas(sb, tramo.EsferasPR2, e1, e2, g1.Fixacao.PR2, g2.Fixacao.PR2, cQ2,
+                    ExportarEsferas(sb, tramo.EsferasPR2, e1, e2, g1.Fixacao.PR2, g2.Fixacao.PR2, cPR2,
                         origem, zonaUtm, estiloEsfera);
                 }
             }

@@ -74,9 +74,9 @@ namespace JalsaFen
             int[] NLE = new int[N], NLD = new int[N];
             for (int i = 0; i < N; i++)
             {
-                bool ultima = (i == 0) || (i == N - 1);
-                NLE[i] = ultima ? 0 : i;
-                NLD[i] = ultima ? 0 : N - 1 - i;
+                bool ehExtremo = (i == 0) || (i == N - 1);
+                NLE[i] = ehExtremo ? 0 : i;
+                NLD[i] = ehExtremo ? 0 : N - 1 - i;
             }
 
             int NTRECHO = 0;

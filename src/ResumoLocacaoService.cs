@@ -205,8 +205,8 @@ public static class ResumoLocacaoService
 
             // ------ Cálculo de ângulo de vértice ------
             // Encontra o vértice mais próximo pela progressiva da estrutura
-            var trechAngulo = ResumoLocacaoService.EncontrarVertice(vertices, e.Progressiva);
-            double anguloVertice = trechAngulo != null ? Math.Abs(trechAngulo.AnguloDeflexao) : 0.0;
+            var verticeProximo = ResumoLocacaoService.EncontrarVertice(vertices, e.Progressiva);
+            double anguloVertice = verticeProximo != null ? Math.Abs(verticeProximo.AnguloDeflexao) : 0.0;
 
             // Lê o catálogo em cache (uma leitura por tipo, não por árvore)
             EstruturaModel? catalogoModel = string.IsNullOrEmpty(caminhoProjeto)
@@ -247,10 +247,10 @@ public static class ResumoLocacaoService
             }
 
             // Vértice + ângulo + aplicação de ângulo
-            if (trechAngulo != null)
+            if (verticeProximo != null)
             {
-                ws.Cell(row, 15).Value = trechAngulo.Nome;
-                ws.Cell(row, 16).Value = ResumoLocacaoService.FormatarAngulo(trechAngulo.AnguloDeflexao);
+                ws.Cell(row, 15).Value = verticeProximo.Nome;
+                ws.Cell(row, 16).Value = ResumoLocacaoService.FormatarAngulo(verticeProximo.AnguloDeflexao);
 
                 if (catalogoModel != null)
                 {

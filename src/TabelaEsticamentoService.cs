@@ -54,9 +54,7 @@ namespace JalsaFen
                 var (e2, _) = unique[i + 1];
 
                 // Descobre o tramo correto usando progressivas (mais confiável que índices).
-                TramoLocado? tramoNullable = EncontrarTramoDoVao(tramos, e1.Progressiva, e2.Progressiva);
-                if (tramoNullable == null) tramoNullable = unique[i].t;
-                TramoLocado tramo = tramoNullable;
+                TramoLocado tramo = EncontrarTramoDoVao(tramos, e1.Progressiva, e2.Progressiva) ?? unique[i].t;
 
                 // Critério e cabo do tramo (selecionados no diálogo de critérios)
                 string critName = tipoCabo switch
@@ -677,22 +675,21 @@ namespace JalsaFen
             double tIni = crit.TempInicial;
             double tMax = crit.TempMaxima;
             double creep = cabo.Creep;
-            double pesoBase = cabo.Peso + pesoExtraPorMetro;
-            double pesoCabo = pesoBase;
+            double pesoCabo = cabo.Peso + pesoExtraPorMetro;
             double diametro = cabo.Diametro;
             double eCabo = cabo.ModElastInicial;
-            double eConai = cabo.ModElastFinal;
+            double eFinal = cabo.ModElastFinal;
             double S = cabo.Area;
             double aCabo = cabo.CoefDilInicial;
-            double aConai = cabo.CoefDilFinal;
+            double aFinal = cabo.CoefDilFinal;
             double ruptura = cabo.Ruptura;
 
             double hv2 = MudestF(pesoCabo, pesoCabo, tEds, tEds - creep,
-                eds, eConai, S, vb, aConai, ruptura);
+                eds, eFinal, S, vb, aFinal, ruptura);
 
             // Vão com vento
-            double vwell = vMax * diametro + ventoExtraPorMetro;
-            double vws = Math.Sqrt(pesoCabo * pesoCabo + vwell * vwell);
+            double cargaVentoPorM = vMax * diametro + ventoExtraPorMetro;
+            double vws = Math.Sqrt(pesoCabo * pesoCabo + cargaVentoPorM * cargaVentoPorM);
 
             // Opção: reduz a tração para caber em CMA (clima mais pesado, t=tMax e c=vws)
             // ou usa as outras variantes.
@@ -710,7 +707,7 @@ namespace JalsaFen
             }
             else
             {
-                retorno = MudestF(pesoCabo, pesoCabo, tEds, tEds - creep, eds, eConai, S, vb, aConai, ruptura);
+                retorno = MudestF(pesoCabo, pesoCabo, tEds, tEds - creep, eds, eFinal, S, vb, aFinal, ruptura);
             }
 
             return retorno;
@@ -782,16 +779,16 @@ namespace JalsaFen
             var ests = tramo.Estruturas.OrderBy(e => e.Progressiva).ToList();
             if (ests.Count < 2) return 0;
 
-            double somaCubos = 0, somaLargura = 0;
+            double somaCubos = 0, somaVaos = 0;
             for (int i = 0; i < ests.Count - 1; i++)
             {
                 double d = ests[i + 1].Progressiva - ests[i].Progressiva;
                 somaCubos += d * d * d;
-                somaLargura += d;
+                somaVaos += d;
             }
 
-            if (somaLargura <= 0) return 0;
-            return Math.Sqrt(somaCubos / somaLargura);
+            if (somaVaos <= 0) return 0;
+            return Math.Sqrt(somaCubos / somaVaos);
         }
 
         // ----------------------------------------------------------------------

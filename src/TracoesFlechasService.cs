@@ -67,17 +67,15 @@ namespace JalsaFen
 			
 			foreach (double temp in temperaturas)
 			{
-				double cargaVentoTracao = peso;
+				double tracaoInicial = CalculoTracao.MudestI(peso, peso, tempEDS, temp, evento.CargaBaseInicial, modInicial, area, vao, dilInicial, ruptura);
+				double tracaoHorizontalInicial = tracaoInicial - (peso * CalculoTracao.Flecha(tracaoInicial, peso, vao));
+				double flechaTangInicial = CalculoTracao.Flecha(tracaoHorizontalInicial, peso, vao);
 
-				double tracaoInicial = CalculoTracao.MudestI(cargaVentoTracao, peso, tempEDS, temp, evento.CargaBaseInicial, modInicial, area, vao, dilInicial, ruptura);
-				double flechaPesoInicial = tracaoInicial - (peso * CalculoTracao.Flecha(tracaoInicial, peso, vao));
-				double flechaTangInicial = CalculoTracao.Flecha(flechaPesoInicial, peso, vao);
+				double tracaoFinal = CalculoTracao.MudestF(peso, peso, tempEDS, temp, evento.CargaBaseFinal, modFinal, area, vao, dilFinal, ruptura);
+				double tracaoHorizontalFinal = tracaoFinal - (peso * CalculoTracao.Flecha(tracaoFinal, peso, vao));
+				double flechaTangFinal = CalculoTracao.Flecha(tracaoHorizontalFinal, peso, vao);
 
-				double tracaoFinal = CalculoTracao.MudestF(cargaVentoTracao, peso, tempEDS, temp, evento.CargaBaseFinal, modFinal, area, vao, dilFinal, ruptura);
-				double flechaPesoFinal = tracaoFinal - (peso * CalculoTracao.Flecha(tracaoFinal, peso, vao));
-				double flechaTangFinal = CalculoTracao.Flecha(flechaPesoFinal, peso, vao);
-
-				linhas.Add(new LinhaTracaoFlecha(temp, tracaoInicial, flechaPesoInicial, flechaTangInicial, tracaoFinal, flechaPesoFinal, flechaTangFinal));
+				linhas.Add(new LinhaTracaoFlecha(temp, tracaoInicial, tracaoHorizontalInicial, flechaTangInicial, tracaoFinal, tracaoHorizontalFinal, flechaTangFinal));
 			}
 
 			double pesoVirtual = Math.Sqrt((peso * peso) + (ventoMax * diametro * (ventoMax * diametro)));

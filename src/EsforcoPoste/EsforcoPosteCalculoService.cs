@@ -73,17 +73,16 @@ public static class EsforcoPosteCalculoService
 
         double Mtrecho = (acp.Terco1.AtpKgf * acp.Terco1.Ctr + acp.Terco2.AtpKgf * acp.Terco2.Ctr + acp.Terco3.AtpKgf * acp.Terco3.Ctr) / Htotal;
         double Miso    = (Fiso * f1Tot + Fiso * f2Tot + Fiso * f3Tot) / Htotal;
-        double Mpesocond = (Fc * f1Tot + Fc * f2Tot + Fc * f3Tot) * p.NumCircuitos / Htotal;
+        double MvenCond = (Fc * f1Tot + Fc * f2Tot + Fc * f3Tot) * p.NumCircuitos / Htotal;
         double MvenPR1 = temPR1 ? Fpr * pr1Tot / Htotal : 0;
         double MvenPR2 = temPR2 ? Fpr2 * pr2Tot / Htotal : 0;
         double Mtracao = Math.Abs(linha.Angulo) > 1e-9
             ? (Mtrac_c * f1Tot + Mtrac_c * f2Tot + Mtrac_c * f3Tot + Mtrac_pr * pr1Tot + Mtrac_pr2 * pr2Tot) / Htotal
             : 0;
 
-        double eff = p.Ks * (Mtrecho + Miso + Mpesocond + MvenPR1 + MvenPR2 + Mtracao);
-        double eff1 = Math.Round(eff, 0);
+        double eff = p.Ks * (Mtrecho + Miso + MvenCond + MvenPR1 + MvenPR2 + Mtracao);
 
-        linha.EsforcoCalculado = eff1;
+        linha.EsforcoCalculado = Math.Round(eff, 0);
 
         // Carga nominal dimensionada: se não foi setada externamente
         if (linha.CargaNominalDimensionada <= 0 && linha.CargaPosteCatalogo > 0)

@@ -38,16 +38,16 @@ public static class PosteCalculoService
         else
             factor = 6;
 
-        double parX1B  = (140.0 + factor * 28.0) / 1000.0;
-        double parY1B  = (110.0 + factor * 20.0) / 1000.0;
-        double parX1T  = (140.0 + (factor + alturaTotal) * 28.0) / 1000.0;
-        double parY1T  = (110.0 + (factor + alturaTotal) * 20.0) / 1000.0;
+        double topoFaceA  = (140.0 + factor * 28.0) / 1000.0;
+        double topoFaceB  = (110.0 + factor * 20.0) / 1000.0;
+        double baseFaceA  = (140.0 + (factor + alturaTotal) * 28.0) / 1000.0;
+        double baseFaceB  = (110.0 + (factor + alturaTotal) * 20.0) / 1000.0;
 
         return new ResultadoFaces(
-            TopoFaceA: parX1B,
-            BaseFaceA: parX1T,
-            TopoFaceB: parY1B,
-            BaseFaceB: parY1T);
+            TopoFaceA: topoFaceA,
+            BaseFaceA: baseFaceA,
+            TopoFaceB: topoFaceB,
+            BaseFaceB: baseFaceB);
     }
 
     public static double CalcularEngastamento(double alturaTotal) => alturaTotal * 0.1 + 0.6;
@@ -74,19 +74,17 @@ public static class PosteCalculoService
         double coefArrastoPoste)
     {
         // Larguras das faces a 1/3 e 2/3 entre topo e base.
-        double h2h1A1c = (topoFaceA / 2.0 + (baseFaceA - topoFaceA) / 2.0 / 3.0) * 2.0;
-        double h2h1A1d = (topoFaceA / 2.0 + (baseFaceA - topoFaceA) / 2.0 / 3.0 * 2.0) * 2.0;
-        double h2h1A1b = baseFaceA;
+        double larguraA1Terco = (topoFaceA / 2.0 + (baseFaceA - topoFaceA) / 2.0 / 3.0) * 2.0;
+        double larguraA2Tercos = (topoFaceA / 2.0 + (baseFaceA - topoFaceA) / 2.0 / 3.0 * 2.0) * 2.0;
 
-        double h2h1B1c = (topoFaceB / 2.0 + (baseFaceB - topoFaceB) / 2.0 / 3.0) * 2.0;
-        double h2h1B1d = (topoFaceB / 2.0 + (baseFaceB - topoFaceB) / 2.0 / 3.0 * 2.0) * 2.0;
-        double h2h1B1b = baseFaceB;
+        double larguraB1Terco = (topoFaceB / 2.0 + (baseFaceB - topoFaceB) / 2.0 / 3.0) * 2.0;
+        double larguraB2Tercos = (topoFaceB / 2.0 + (baseFaceB - topoFaceB) / 2.0 / 3.0 * 2.0) * 2.0;
 
         double alturaTercos = alturaTotal / 3.0;
 
-        var t3 = CalcularTerco(topoFaceB,     h2h1B1c, alturaTercos, alturaTercos * 2.0, h2h1A1c / h2h1B1c, pressaoDinamicaQo, coefArrastoPoste, engastamento);
-        var t2 = CalcularTerco(h2h1B1c,       h2h1B1d, alturaTercos, alturaTercos * 1.0, h2h1A1d / h2h1B1d, pressaoDinamicaQo, coefArrastoPoste, engastamento);
-        var t1 = CalcularTerco(h2h1B1d,       h2h1B1b, alturaTercos, 0.0,             h2h1A1b / h2h1B1b, pressaoDinamicaQo, coefArrastoPoste, engastamento);
+        var t3 = CalcularTerco(topoFaceB,       larguraB1Terco,  alturaTercos, alturaTercos * 2.0, larguraA1Terco / larguraB1Terco, pressaoDinamicaQo, coefArrastoPoste, engastamento);
+        var t2 = CalcularTerco(larguraB1Terco,  larguraB2Tercos, alturaTercos, alturaTercos * 1.0, larguraA2Tercos / larguraB2Tercos, pressaoDinamicaQo, coefArrastoPoste, engastamento);
+        var t1 = CalcularTerco(larguraB2Tercos, baseFaceB,       alturaTercos, 0.0,             baseFaceA / baseFaceB, pressaoDinamicaQo, coefArrastoPoste, engastamento);
 
         return new ResultadoTercos(Terco1: t3, Terco2: t2, Terco3: t1);
     }

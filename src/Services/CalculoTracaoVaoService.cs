@@ -102,14 +102,14 @@ public static class CalculoTracaoVaoService
     private static double Residuo(double c, double vao, double x31, double desnivel, double y31,
                                    double prog1, double prog2)
     {
-        double argEsq = vao / (2.0 * c);
+        double argVao = vao / (2.0 * c);
         double argXc = x31 / (2.0 * c);
 
-        double pontoMedioY = (prog1 + prog2) / 2.0
-                            - c * Math.Asinh(desnivel / (2.0 * c * Math.Sinh(argEsq)));
+        double progVertice = (prog1 + prog2) / 2.0
+                            - c * Math.Asinh(desnivel / (2.0 * c * Math.Sinh(argVao)));
 
         return (prog1 + (prog1 + x31)) / 2.0
                 - c * Math.Asinh(y31 / (2.0 * c * Math.Sinh(argXc)))
-                - pontoMedioY;
+                - progVertice;
     }
 }

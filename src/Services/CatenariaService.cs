@@ -151,9 +151,8 @@ public static class CatenariaService
         if (c <= 0 || Math.Abs(L) < 1e-9)
             return new Point3D(p1.X + fracao * dx, p1.Y + fracao * dy, p1.Z + fracao * dz);
 
-        double E   = dz;
         double sh1 = Math.Sinh(L / (2.0 * c));
-        double lam = Math.Abs(sh1) > 1e-12 ? E / (2.0 * c * sh1) : 0.0;
+        double lam = Math.Abs(sh1) > 1e-12 ? dz / (2.0 * c * sh1) : 0.0;
         double d   = L / 2.0 - c * Math.Log(lam + Math.Sqrt(lam * lam + 1.0));
         double a   = Math.Cosh(d / c);
 

@@ -85,7 +85,7 @@ public static class ConfiguracoesService
         var arquivo = CaminhoArquivo(caminhoProjeto);
         if (!File.Exists(arquivo)) return cfg;
 
-        bool f1Set = false, f2Set = false, f3Set = false, fundoSet = false;
+        bool f1Set = false, f2Set = false, f3Set = false, corTextosSet = false;
 
         foreach (var linha in File.ReadAllLines(arquivo, System.Text.Encoding.UTF8))
         {
@@ -96,7 +96,7 @@ public static class ConfiguracoesService
 
             switch (chave)
             {
-                case "CorTextos":          cfg.CorTextos          = val; fundoSet = true; break;
+                case "CorTextos":          cfg.CorTextos          = val; corTextosSet = true; break;
                 case "CorEstrutura":       cfg.CorEstrutura       = val; break;
                 case "CorCondutor":        cfg.CorCondutor        = val; break;
                 case "CorFase1":           cfg.CorFase1           = val; f1Set = true;    break;
@@ -132,7 +132,7 @@ public static class ConfiguracoesService
         if (!f1Set) cfg.CorFase1 = cfg.CorCondutor;
         if (!f2Set) cfg.CorFase2 = cfg.CorCondutor;
         if (!f3Set) cfg.CorFase3 = cfg.CorCondutor;
-        if (!fundoSet) cfg.CorTextos = cfg.CorEstrutura; // legado: cor geral
+        if (!corTextosSet) cfg.CorTextos = cfg.CorEstrutura; // legado: cor geral
 
         return cfg;
     }
