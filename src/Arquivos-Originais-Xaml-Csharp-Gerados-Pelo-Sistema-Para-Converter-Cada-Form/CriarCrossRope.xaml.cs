@@ -232,31 +232,9 @@ namespace JalsaFen
                     {
                         txtQuantAlturas.Text = ExtrairValorCrossRope(linha);
                     }
-                    else if (linha.StartsWith("Angulo Mastro"))
-                    {
-                        // Campo sempre 90 - apenas exibido
-                        txtVisualizacao.Text += $"Ângulo Mastro: {ExtrairValorCrossRope(linha)}°\n\n";
-                    }
-                    else if (linha.StartsWith("ALT"))
-                    {
-                        // Linha do gabarito
-                        txtVisualizacao.Text += linha + "\n";
-                    }
                 }
                 
-                // Se o visualizador não tiver linhas do gabarito, tentar preenchê-lo
-                if (!txtVisualizacao.Text.Contains("ALT"))
-                {
-                    txtVisualizacao.Text = "GABARITO CARREGADO:\n\n";
-                    foreach (string linha in linhas)
-                    {
-                        if (linha.StartsWith("ALT"))
-                        {
-                            txtVisualizacao.Text += linha + "\n";
-                        }
-                    }
-                }
-                
+                // O visualizador mostra o arquivo inteiro, que Criar Arquivo grava de volta como está
                 txtVisualizacao.Text = string.Join("\r\n", linhas) + "\r\n";
                 
                 MessageBox.Show($"Arquivo CrossRope carregado com sucesso!", "Sucesso", 
